@@ -1,0 +1,28 @@
+/*
+ * Two Harmony prefixes call Round.end just before a win or draw is declared. This stops
+ * abilityCount overriding the game's count while the round's other rolls remain live.
+ */
+using HarmonyLib;
+
+namespace SuperBoplBattle
+{
+    // A won game ends the round's rolls.
+    [HarmonyPatch(typeof(GameSessionHandler), nameof(GameSessionHandler.WinGame))]
+    public static class RoundWinPatch
+    {
+        static void Prefix()
+        {
+            Round.end();
+        }
+    }
+
+    // A draw ends the round too.
+    [HarmonyPatch(typeof(GameSessionHandler), nameof(GameSessionHandler.DeclareGameUndecided))]
+    public static class RoundUndecidedPatch
+    {
+        static void Prefix()
+        {
+            Round.end();
+        }
+    }
+}
