@@ -180,7 +180,7 @@ public class AbilitiesPage
         root.anchoredPosition = new Vector2(-right, 4);
         root.sizeDelta = new Vector2(buttonWidth, buttonHeight);
         nav.addButton(root, () => setAll(banned), null, null,
-            gate: () => Features.bans.Value && !OnlineSync.following,
+            enabled: () => Features.bans.Value && !OnlineSync.following,
             reason: () => OnlineSync.following ? "Set by the lobby host" : bansReason);
         cards.gate(root, () => Features.bans.Value && !OnlineSync.following, UiKit.panelFill);
     }
@@ -286,7 +286,7 @@ public class AbilitiesPage
         tile.name = name;
         tile.sprite = sprite;
         tiles.Add(tile);
-        PadNav.Item item = nav.addButton(root, () => select(name), null, name);
+        Focus item = nav.addButton(root, () => select(name), null, name, null, null);
         item.alternate = () => ban(name);
     }
 
@@ -395,7 +395,7 @@ public class AbilitiesPage
     {
         RectTransform line = UiKit.rect("Hint area", parent);
         bottom(line);
-        Badges.line(line, text, 26, Color.white);
+        Badges.line(line, text, 26, Color.white, 0f);
         return line.gameObject;
     }
 

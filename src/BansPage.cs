@@ -86,7 +86,7 @@ namespace SuperBoplBattle
             b.anchorMin = b.anchorMax = b.pivot = new Vector2(1, 0);
             b.anchoredPosition = new Vector2(-right, 4);
             b.sizeDelta = new Vector2(buttonWidth, buttonHeight);
-            nav.addButton(b, () => setAll(banned), enabled: () => Features.bans.Value);
+            nav.addButton(b, () => setAll(banned), null, null, enabled: () => Features.bans.Value);
         }
 
         private static void setAll(bool banned)
@@ -140,7 +140,7 @@ namespace SuperBoplBattle
 
             tiles.Add(new Tile { rect = frame, border = frame.GetComponent<Image>(), icon = icon, name = name });
 
-            nav.addButton(frame, () => BannedAbilities.toggle(name), name: name,
+            nav.addButton(frame, () => BannedAbilities.toggle(name), null, caption: name,
                 enabled: () => Features.bans.Value);
         }
 

@@ -59,7 +59,7 @@ public class ContactPopup
             // panel.
             place(row, side, width - side * 2f, 72f + i * (rowHeight + 14f), rowHeight);
             UiKit.fit(row.GetComponentInChildren<TextMeshProUGUI>(), 12f, 26f);
-            nav.addButton(row, () => Application.OpenURL(url), "Contact link");
+            nav.addButton(row, () => Application.OpenURL(url), "Contact link", null, null);
         }
 
         blocker.SetActive(false);

@@ -398,7 +398,7 @@ namespace SuperBoplBattle
 
         private static bool slider(Focus item)
         {
-            return item.entry != null && (item.entry.kind == EntryKind.Slider || item.entry.kind == EntryKind.Track || item.entry.kind == EntryKind.Range);
+            return item.entry != null && (item.entry.kind == EntryKind.Bars || item.entry.kind == EntryKind.Track || item.entry.kind == EntryKind.Range);
         }
 
         /// <summary>
