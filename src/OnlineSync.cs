@@ -80,7 +80,7 @@ namespace SuperBoplBattle {
             restore();
         }
 
-        static List<ConfigEntryBase> entries() {
+        public static List<ConfigEntryBase> entries() {
             List<ConfigEntryBase> list = new List<ConfigEntryBase>();
             list.AddRange(Features.matchEntries());
             list.Add(Features.preventSwap);

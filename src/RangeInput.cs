@@ -43,15 +43,23 @@ namespace SuperBoplBattle
 			release();
 		}
 
+		/// <summary>
+		/// The step under the pointer, or -1 when it cannot be placed in the area.
+		/// </summary>
+		public static int step(RectTransform area, PointerEventData data, float inset, int count)
+		{
+			Vector2 local;
+			if (!RectTransformUtility.ScreenPointToLocalPointInRectangle(area, data.position, data.pressEventCamera, out local)) { return -1; }
+			// inset trims both ends of the rect. With width 200, inset 10 and count 5, a pointer
+			// 100 past the left edge gives (100-10)/180 = 0.5, times 4, which is step 2.
+			return Mathf.RoundToInt(Mathf.Clamp01((local.x - area.rect.xMin - inset) / Mathf.Max(area.rect.width - 2 * inset, 1f)) * (count - 1));
+		}
+
 		void apply(PointerEventData data)
 		{
 			if (data.button != PointerEventData.InputButton.Left) { return; }
-			var area = (RectTransform)transform;
-			Vector2 local;
-			if (!RectTransformUtility.ScreenPointToLocalPointInRectangle(area, data.position, data.pressEventCamera, out local)) { return; }
-			// inset trims both ends of the rect. With width 200, inset 10 and count 5, a pointer
-			// 100 past the left edge gives (100-10)/180 = 0.5, times 4, which is step 2.
-			var index = Mathf.RoundToInt(Mathf.Clamp01((local.x - area.rect.xMin - inset) / Mathf.Max(area.rect.width - 2 * inset, 1f)) * (count - 1));
+			var index = step((RectTransform)transform, data, inset, count);
+			if (index < 0) { return; }
 			var low = getLow();
 			var high = getHigh();
 			if (active < 0)

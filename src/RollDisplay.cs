@@ -76,20 +76,9 @@ namespace SuperBoplBattle
             int longest = 0;
             foreach (RollRow line in rows) longest = Mathf.Max(longest, line.length);
 
-            root = new GameObject("SuperBoplBattleRolls", typeof(Canvas), typeof(CanvasScaler),
-                                  typeof(CanvasGroup));
-            Canvas canvas = root.GetComponent<Canvas>();
-            canvas.renderMode = RenderMode.ScreenSpaceOverlay;
-            canvas.sortingOrder = 500;
-            CanvasScaler scaler = root.GetComponent<CanvasScaler>();
-            scaler.uiScaleMode = CanvasScaler.ScaleMode.ScaleWithScreenSize;
-            scaler.referenceResolution = new Vector2(1920, 1080);
-            scaler.matchWidthOrHeight = 0.5f;
-
-            group = root.GetComponent<CanvasGroup>();
             // Leaves clicks and input to whatever lies underneath the panel.
-            group.interactable = false;
-            group.blocksRaycasts = false;
+            root = UiKit.overlay("SuperBoplBattleRolls", 500);
+            group = root.GetComponent<CanvasGroup>();
 
             // Sized to the widest row.
             RectTransform box = UiKit.rect("Box", root.transform);

@@ -298,7 +298,7 @@ public class SettingsMenu : MonoBehaviour {
 	/// Sticks and the d-pad are not counted, so only buttons, triggers, keys and mouse buttons keep
 	/// player input blocked.
 	/// </summary>
-	static bool inputHeld() {
+	internal static bool inputHeld() {
 		Keyboard keyboard = Keyboard.current;
 		if (keyboard != null && keyboard.anyKey.isPressed) return true;
 		Mouse mouse = Mouse.current;

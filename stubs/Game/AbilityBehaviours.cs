@@ -133,7 +133,7 @@ public class Beam : MonoBehaviour
     }
 }
 
-// A spell (time stop) that goes off once it has been charged for castTime.
+// A spell (time stop) that goes off once it has been charged for castTime, then lasts spellDuration.
 public class CastSpell : MonoBehaviour
 {
     private Fix castTime = (Fix)0.5;
@@ -141,17 +141,25 @@ public class CastSpell : MonoBehaviour
     // stand-in: the charge so far and whether the spell went off
     public Fix time;
     public bool cast;
+    // stand-in: the time stop's own length and the time it has lasted since it went off
+    public Fix spellDuration = (Fix)3L;
+    public Fix spellTime;
 
     public void OnEnterAbility()
     {
         time = Fix.Zero;
         cast = false;
+        spellTime = Fix.Zero;
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void UpdateSim(Fix simDeltaTime)
     {
-        if (cast) return;
+        if (cast)
+        {
+            spellTime = spellTime + simDeltaTime;
+            return;
+        }
         time = time + simDeltaTime;
         if (time >= castTime) cast = true;
     }

@@ -112,6 +112,7 @@ public static class GameWorld
     {
         Basics();
         Engine.LoadScene("Level1");
+        new GameObject("Main Camera", typeof(Camera));
         GameLobby.isOnlineGame = false;
         GameLobby.isPlayingAReplay = false;
         GameSession.inMenus = false;

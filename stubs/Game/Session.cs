@@ -1,8 +1,9 @@
 /*
  * Stand-in for the game's round and session types, written from the plug-in's callers:
- * GameSessionHandler (spawning, simulation steps, win/draw, score screen), GameLobby and GameSession
- * flags, Settings, AudioManager, LocalizedText with its table, the score screen (WinnerTriangleCanvas,
- * CharacterStatsList) and the mid-round AbilitySelectController. No files, no sound, no network.
+ * GameSessionHandler (spawning, simulation steps, win/draw, score screen, pause, leaving), GameLobby
+ * and GameSession flags, Settings, AudioManager, LocalizedText with its table, the score screen
+ * (WinnerTriangleCanvas, CharacterStatsList) and the mid-round AbilitySelectController. No files, no
+ * sound, no network.
  */
 using System.Collections;
 using System.Collections.Generic;
@@ -13,7 +14,7 @@ using UnityEngine;
 
 // Runs one round: spawns a slime per player, steps the simulation once per frame (not while the
 // time scale is 0), ends the round when one team (or none) is left and opens the score screen
-// DelayBeforeNextLevelInput later.
+// DelayBeforeNextLevelInput later. A start press during a round pauses it.
 public class GameSessionHandler : MonoBehaviour
 {
     public SlimeController PlayerPrefab;
@@ -21,9 +22,14 @@ public class GameSessionHandler : MonoBehaviour
     private bool gameInProgress;
     private SlimeController[] slimeControllers = new SlimeController[0];
     private Fix DelayBeforeNextLevelInput = (Fix)3L;
+    // Sim seconds from the round's start to sudden death; negative for none.
+    public Fix TimeBeforeSuddenDeath = (Fix)60L;
     private bool roundOver;
     private bool scoreScreenShown;
     private Fix roundEndTime;
+    private bool startHeld;
+    /// <summary>Stand-in only: whether the game's own pause menu is shown.</summary>
+    public bool Paused;
 
     private void Awake()
     {
@@ -35,7 +41,23 @@ public class GameSessionHandler : MonoBehaviour
 
     private void Update()
     {
+        bool start = false;
+        foreach (Player player in PlayerHandler.Get().PlayerList()) start |= player.StartButton_isDown_RAW();
+        if (start && !startHeld && gameInProgress) PauseGame();
+        startHeld = start;
         if (Time.timeScale > 0f) UpdateSim(Updater.standardFixedDeltaTime);
+    }
+
+    // Shows the game's own pause menu.
+    public void PauseGame()
+    {
+        Paused = true;
+    }
+
+    // The game's way out of a match, back to the main menu.
+    public static void LeaveGame()
+    {
+        Engine.LoadScene("MainMenu");
     }
 
     // Each player gets a slime carrying its first NumberOfAbilities abilities; a random entry is

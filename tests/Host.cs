@@ -1,0 +1,60 @@
+/*
+ * The stand-in host for the tests. start clears the world, loads the game's main menu and then the
+ * plug-in as BepInEx does, a GameObject with Plugin added, so Plugin.Awake binds the config,
+ * applies every Harmony patch and makes the menu host. Patches from an earlier start are removed
+ * first, since Harmony patches are process-wide.
+ */
+using System.IO;
+using HarmonyLib;
+using UnityEngine;
+using UnityEngine.InputSystem.Controls;
+using Xunit;
+
+namespace SuperBoplBattle.Tests
+{
+    static class Host
+    {
+        static readonly string folder = Path.Combine(Path.GetTempPath(), "superboplbattle-tests-" + System.Environment.ProcessId);
+        public static string configPath => Path.Combine(folder, "BepInEx", "config", Plugin.guid + ".cfg");
+
+        /// <summary>
+        /// config is the text of the config file found at start, none when null.
+        /// </summary>
+        public static void start(string config = null)
+        {
+            Engine.Reset();
+            new Harmony(Plugin.guid).UnpatchAll(Plugin.guid);
+            // The panel's state is static, as the menu host lives for the whole game.
+            Traverse menu = Traverse.Create(typeof(SettingsMenu));
+            menu.Field("open").SetValue(false);
+            menu.Field("closedFrame").SetValue(-1);
+            Traverse.Create(typeof(PauseMenu)).Property("open").SetValue(false);
+            Directory.CreateDirectory(Path.GetDirectoryName(configPath));
+            Directory.SetCurrentDirectory(folder);
+            File.Delete(configPath);
+            if (config != null) { File.WriteAllText(configPath, config); }
+            GameWorld.MainMenu();
+            new GameObject("BepInEx").AddComponent<Plugin>();
+        }
+
+        /// <summary>
+        /// Runs frames and fails on any exception the stand-in caught in them.
+        /// </summary>
+        public static void step(int frames = 1)
+        {
+            Engine.Step(frames);
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        /// <summary>
+        /// Holds a key or button for one frame.
+        /// </summary>
+        public static void press(ButtonControl button)
+        {
+            button.Press();
+            step();
+            button.Release();
+            step();
+        }
+    }
+}
