@@ -62,34 +62,30 @@ namespace SuperBoplBattle.Tests
         public void SpawnRollsOnceBeforeTheOtherSpawnPatchesAndWinOrDrawEndsIt()
         {
             Fresh.start();
+            // The player's own count is 1; the round rolls 3, which the padding patch must see.
+            Settings.Get().NumberOfAbilities = 1;
             Rando.amountOn.Value = true;
-            Rando.amountOne.Value = 100;
-            int rolls = Round.rollCount;
-            GameSessionHandler first = Fresh.round();
-            Assert.Same(first, Round.current);
-            Assert.Equal(rolls + 1, Round.rollCount);
-            Assert.Equal(1, Settings.Get().NumberOfAbilities);
-            Assert.All(players, p => Assert.Single(p.CurrentAbilities));
-
-            // The next round rolls 2 before the padding patch reads the count, not the last round's 1.
             Rando.amountOne.Value = 0;
-            Rando.amountTwo.Value = 100;
-            GameSessionHandler second = Fresh.round();
-            Assert.Same(second, Round.current);
-            Assert.Equal(rolls + 2, Round.rollCount);
-            Assert.All(players, p => Assert.Equal(2, p.CurrentAbilities.Count));
+            Rando.amountTwo.Value = 0;
+            int rolls = Round.rollCount;
+            GameSessionHandler handler = Fresh.round();
+            Assert.Same(handler, Round.current);
+            Assert.Equal(rolls + 1, Round.rollCount);
+            Assert.Equal(3, Settings.Get().NumberOfAbilities);
+            Assert.All(players, p => Assert.Equal(3, p.CurrentAbilities.Count));
 
             players[1].Kill();
             Host.step();
             Assert.True(players[0].WonThisRound);
-            Assert.Equal(3, Settings.Get().NumberOfAbilities);
+            Assert.Equal(1, Settings.Get().NumberOfAbilities);
 
-            second.SpawnPlayers();
-            Assert.Equal(2, Settings.Get().NumberOfAbilities);
+            handler.SpawnPlayers();
+            Assert.Equal(rolls + 2, Round.rollCount);
+            Assert.Equal(3, Settings.Get().NumberOfAbilities);
             players[0].Kill();
             players[1].Kill();
             Host.step();
-            Assert.Equal(3, Settings.Get().NumberOfAbilities);
+            Assert.Equal(1, Settings.Get().NumberOfAbilities);
         }
 
         [Fact]
