@@ -16,7 +16,7 @@ namespace SuperBoplBattle.Tests
         public void AwakeMovesOldKeysConvertsUnlimitedMigratesPresetsAndClamps()
         {
             string shipped = Traverse.Create(typeof(Presets)).Field("previous").GetValue<string[][]>()[0][1];
-            Fresh.start(string.Join("\n",
+            Host.start(string.Join("\n",
                 "[Match]", "BlackHoleUses = 6", "BlackHoleScale = 2", "JumpsAmount = 7",
                 "[Randomizer]", "DashOn = true", "BlackHoleUsesMax = 6", "BlackHoleUseCountMin = 6",
                 "BlackHoleScaleMin = lots", "SuddenDeathMin = -5", "RerollAfterUseOn = true",

@@ -24,6 +24,18 @@ namespace SuperBoplBattle.Tests
         {
             Engine.Reset();
             new Harmony(Plugin.guid).UnpatchAll(Plugin.guid);
+            // Lists the modules fill at init, and the sync and Steam state of an earlier start.
+            Rando.all.Clear();
+            AbilitySettings.all.Clear();
+            AbilitySettings.settings.Clear();
+            Traverse sync = Traverse.Create(typeof(OnlineSync));
+            sync.Field("lastPoll").SetValue(-1f);
+            sync.Field("lobbyId").SetValue(0UL);
+            foreach (string name in new[] { "published", "applied", "own" }) { sync.Field(name).SetValue(null); }
+            foreach (string name in new[] { "shared", "failed", "pending" }) { sync.Field(name).SetValue(false); }
+            Steamworks.SteamClient.IsValid = false;
+            Steamworks.SteamClient.SteamId = 0;
+            PendingSettings.waiting = false;
             // The panel's state is static, as the menu host lives for the whole game.
             Traverse menu = Traverse.Create(typeof(SettingsMenu));
             menu.Field("open").SetValue(false);

@@ -40,7 +40,7 @@ namespace SuperBoplBattle.Tests
         [Fact]
         public void HostPublishesAndAMemberFollowsUntilLeaving()
         {
-            Fresh.start();
+            Host.start();
             Lobby lobby = join(1, true);
             GameLobby.isOnlineGame = true;
             Settings.Get().TrueNumberOfAbilities = 2;
@@ -84,7 +84,7 @@ namespace SuperBoplBattle.Tests
         [Fact]
         public void MemberWaitsForTheWholeBodyRefusesBadValuesAndRestoresOnQuit()
         {
-            Fresh.start();
+            Host.start();
             Lobby lobby = join(1, true);
             // Over 4000 characters: two chunks. A NaN the host holds is refused by the member.
             BannedAbilities.stored.BoxedValue = "Dash," + new string('x', 4100);

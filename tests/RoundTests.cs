@@ -18,29 +18,9 @@ using Xunit;
 
 namespace SuperBoplBattle.Tests
 {
-    /// <summary>
-    /// Host.start after dropping what earlier starts in this process left in static state: the
-    /// entry lists that every Plugin.Awake appends to again, OnlineSync's poll clock and lobby
-    /// state, the Steam client and settings still waiting for a match's end.
-    /// </summary>
+    // A spawned local round and the overlays it shows.
     static class Fresh
     {
-        public static void start(string config = null)
-        {
-            Rando.all.Clear();
-            AbilitySettings.all.Clear();
-            AbilitySettings.settings.Clear();
-            Traverse sync = Traverse.Create(typeof(OnlineSync));
-            sync.Field("lastPoll").SetValue(-1f);
-            sync.Field("lobbyId").SetValue(0UL);
-            foreach (string name in new[] { "published", "applied", "own" }) sync.Field(name).SetValue(null);
-            foreach (string name in new[] { "shared", "failed", "pending" }) sync.Field(name).SetValue(false);
-            SteamClient.IsValid = false;
-            SteamClient.SteamId = 0;
-            PendingSettings.waiting = false;
-            Host.start(config);
-        }
-
         /// <summary>A local round of two, spawned; its session handler.</summary>
         public static GameSessionHandler round(int players = 2)
         {
@@ -61,7 +41,7 @@ namespace SuperBoplBattle.Tests
         [Fact]
         public void SpawnRollsOnceBeforeTheOtherSpawnPatchesAndWinOrDrawEndsIt()
         {
-            Fresh.start();
+            Host.start();
             // The player's own count is 1; the round rolls 3, which the padding patch must see.
             Settings.Get().NumberOfAbilities = 1;
             Rando.amountOn.Value = true;
@@ -91,7 +71,7 @@ namespace SuperBoplBattle.Tests
         [Fact]
         public void DisplayListsTheRolledValuesBottomLeftHoldsFiveSecondsAndFadesOverTwo()
         {
-            Fresh.start();
+            Host.start();
             Rando.display.Value = true;
             Rando.jumpOn.Value = true;
             Fresh.round();
@@ -115,7 +95,7 @@ namespace SuperBoplBattle.Tests
         [Fact]
         public void DisplayShowsNothingWhenOffOrWhenNothingWasRolled()
         {
-            Fresh.start();
+            Host.start();
             Rando.jumpOn.Value = true;
             Fresh.round();
             Host.step(2);
@@ -147,7 +127,7 @@ namespace SuperBoplBattle.Tests
         [Fact]
         public void FairDrawSharesTheWinWithTeamsEliminatedWithinTheWindow()
         {
-            Fresh.start();
+            Host.start();
             Features.fairDraw.Value = true;
             winnerDiesLate();
             Assert.True(players[2].WonThisRound);
@@ -161,7 +141,7 @@ namespace SuperBoplBattle.Tests
         [Fact]
         public void ChangesWhileTheRoundIsPausedWaitForTheMatchEnd()
         {
-            Fresh.start();
+            Host.start();
             Fresh.round();
             Host.step(2);
             Host.press(Keyboard.current.tabKey);
@@ -188,7 +168,7 @@ namespace SuperBoplBattle.Tests
         [Fact]
         public void AChangeSetBackBeforeClosingLeavesNothingPending()
         {
-            Fresh.start();
+            Host.start();
             Fresh.round();
             Host.step(2);
             Host.press(Keyboard.current.tabKey);
@@ -201,7 +181,7 @@ namespace SuperBoplBattle.Tests
         [Fact]
         public void MultipliersRollEvenlyInLogSpaceAndLinearlyWhenTheRangeReachesZero()
         {
-            Fresh.start();
+            Host.start();
             GameSessionHandler handler = Fresh.round();
             Rando.jumpOn.Value = true;
             Rando.jumpMin.Value = 5;
@@ -232,7 +212,7 @@ namespace SuperBoplBattle.Tests
         [Fact]
         public void WholeNumberRangesRollEveryWholeNumberBetweenEitherOrderOfBounds()
         {
-            Fresh.start();
+            Host.start();
             HashSet<double> seen = new HashSet<double>();
             for (int i = 0; i < 1000; i++) seen.Add(Round.roll(4, -3));
             Assert.Equal(Enumerable.Range(-3, 8).Select(v => (double)v), seen.OrderBy(v => v));
@@ -253,7 +233,7 @@ namespace SuperBoplBattle.Tests
         [Fact]
         public void UnlimitedUsesRollAsOnePastTheHigherOfTheBoundAndFive()
         {
-            Fresh.start();
+            Host.start();
             GameSessionHandler handler = Fresh.round();
             AbilitySettings.holeUsesRandom.Value = true;
             Assert.Equal(new[] { 0, 2, 3, 4, 5 }, uses(handler, 2, Round.unlimited).OrderBy(v => v));
@@ -265,7 +245,7 @@ namespace SuperBoplBattle.Tests
         [Fact]
         public void ChancesOfZeroNeverHitAndOfHundredAlwaysHit()
         {
-            Fresh.start();
+            Host.start();
             GameSessionHandler handler = Fresh.round();
             Rando.hideOn.Value = true;
             Rando.hideUnique.Value = true;
@@ -286,7 +266,7 @@ namespace SuperBoplBattle.Tests
         [Fact]
         public void AnOnlineRoundWithoutSyncRollsNothingAndKeepsTheGamesValues()
         {
-            Fresh.start();
+            Host.start();
             GameSessionHandler handler = Fresh.round();
             Rando.jumpOn.Value = true;
             Rando.amountOn.Value = true;
@@ -327,7 +307,7 @@ namespace SuperBoplBattle.Tests
         [Fact]
         public void AbilityPropertiesScaleByTheRoundsValueAndLeaveOneUntouched()
         {
-            Fresh.start();
+            Host.start();
             PropertySetting dash = AbilitySettings.specific[(int)AbilityProperty.DashLength];
             dash.tenths.Value = 15;
             Fix two = (Fix)2L;

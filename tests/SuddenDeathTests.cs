@@ -21,7 +21,7 @@ namespace SuperBoplBattle.Tests
         [Fact]
         public void RoundStartGivesTheGameOffNormalFixedOrRolledTime()
         {
-            Fresh.start();
+            Host.start();
             SuddenDeath.selected = SuddenDeath.off;
             Assert.True((double)Fresh.round().TimeBeforeSuddenDeath < 0);
             SuddenDeath.selected = SuddenDeath.normal;
@@ -42,7 +42,7 @@ namespace SuperBoplBattle.Tests
         [Fact]
         public void TimerCountsDownTurnsRedInTheLastTenSecondsAndFadesAfterwards()
         {
-            Fresh.start();
+            Host.start();
             SuddenDeath.selected = 15;
             Fresh.round();
             Host.step();
@@ -60,7 +60,7 @@ namespace SuperBoplBattle.Tests
         [Fact]
         public void TimerShowsElapsedTimeForAHiddenRollAndNothingWhenOff()
         {
-            Fresh.start();
+            Host.start();
             Rando.suddenOn.Value = true;
             Rando.suddenExpose.Value = false;
             Fresh.round();
