@@ -1,6 +1,6 @@
 /*
  * S14, the Abilities page of the settings overlay: the tile grid built from the ability icon list,
- * selecting (header and that ability's cards), banning by right click, pad X, the header's Banned
+ * selecting (header and that ability's cards, or the modded notice), banning by right click, pad X, the header's Banned
  * switch and Ban all / Unban all, the cards' values (seconds, real values, uses) and switches, the
  * unique properties switch, AbilityBans off, and the notice while there is no icon list.
  */
@@ -112,11 +112,22 @@ namespace SuperBoplBattle.Tests
             click(child(page, "Ban all"));
             Assert.Equal("", banned);
 
-            SteamManager.instance.abilityIcons = AbilityPrefabs.IconList();
+            NamedSpriteList list = AbilityPrefabs.IconList();
+            SteamManager.instance.abilityIcons = list;
             Host.step();
             Assert.False(notice.activeSelf);
             Assert.Equal(29, children(grid).Count(t => t.GetComponent<RightClick>() != null));
             Assert.Equal("Dash", name(page).text);
+
+            // A modded ability joining the list rebuilds the grid; it has no cards, only its ban.
+            list.sprites.Add(new NamedSprite { name = "Laser", sprite = list.sprites[2].sprite });
+            Host.step();
+            click(child(grid, "Laser"));
+            Transform properties = child(page, "Properties");
+            Assert.True(children(properties).Single(t => t.GetComponent<TextMeshProUGUI>()?.text == "Modded ability: only bans are available").gameObject.activeSelf);
+            Assert.DoesNotContain(AbilitySettings.vanilla, n => child(properties, n).gameObject.activeSelf);
+            click(bannedSwitch(page));
+            Assert.Equal("Laser", banned);
         }
 
         [Fact]

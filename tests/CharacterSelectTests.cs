@@ -112,6 +112,7 @@ namespace SuperBoplBattle.Tests
             Assert.Equal(Color.white, fill(entry(grid, "Bow"), 0));
             // A left click from the keyboard player picks the ability and closes the grid.
             EventSystem.Click(entry(grid, "Bow"));
+            Host.step();
             Assert.False(grid.gameObject.activeSelf);
             Assert.Equal(icon("Bow"), slot(boxes[0], 0).SelectedIndex);
         }
