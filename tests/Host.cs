@@ -36,6 +36,7 @@ namespace SuperBoplBattle.Tests
             Steamworks.SteamClient.IsValid = false;
             Steamworks.SteamClient.SteamId = 0;
             PendingSettings.waiting = false;
+            BannedAbilities.known = null;
             // The panel's state is static, as the menu host lives for the whole game.
             Traverse menu = Traverse.Create(typeof(SettingsMenu));
             menu.Field("open").SetValue(false);
