@@ -45,6 +45,12 @@ namespace SuperBoplBattle.Tests
             Assert.False(texts[1].gameObject.activeSelf);
             Assert.False(popup.GetComponentInChildren<RawImage>(true).gameObject.activeSelf);
 
+            Host.press(Keyboard.current.digit2Key);
+            Mouse.current.position.Set(PanelTree.centre(PanelTree.find("Cooldown multiplier", "Random")));
+            Host.step(25);
+            Assert.Equal(("Randomize", "Rolls the cooldown multiplier every round"), (texts[0].text, texts[2].text));
+            Host.press(Keyboard.current.digit1Key);
+
             Mouse.current.delta.Set(Vector2.zero);
             Gamepad pad = Gamepad.Add();
             pad.dpad.Set(new Vector2(0, -1));

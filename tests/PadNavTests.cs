@@ -1,11 +1,11 @@
 /*
  * S17 pad navigation on the open panel: the d-pad moves the focus ring within a column and then
- * into the next, A presses, held A with left or right adjusts bars, tracks and ranges (a range's
- * right press picks its high knob before leaving it), X bans the focused ability tile, a popup
- * keeps the focus inside it and disabled rows are skipped.
+ * into the next, skipping disabled rows; A presses switches, options and stepper arrows; held A
+ * with left or right adjusts bars, tracks and ranges (right first picks a range's high knob, and
+ * the moved knob stays active when it passes the other); X bans the focused ability tile; a popup
+ * keeps the focus inside it.
  */
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using Xunit;
 
@@ -52,19 +52,26 @@ namespace SuperBoplBattle.Tests
             ringOn("Vanilla", "SFX volume");
             adjust(pad, right);
             Assert.Equal(8, Settings.Get().SfxVolume);
-            push(pad, down);
-            ringOn("Vanilla", "Music volume");
+            for (int n = 0; n < 3; n++) push(pad, down);
             push(pad, right);
-            ringOn("Mod", "Overwrite pause menu");
+            push(pad, right);
+            ringOn("Rumble", "STRONG");
             Host.press(pad.buttonSouth);
-            Assert.False(Features.overwritePause.Value);
-            push(pad, up);
-            ringOn("Mod", "Overwrite settings menu");
+            Assert.Equal(2, Settings.Get().Rumble);
+            push(pad, down);
+            push(pad, down);
+            ringOn("Resolution", "Next");
+            Host.press(pad.buttonSouth);
+            Assert.Equal(1280, Settings.Get().ResolutionWidth);
 
             Engine.LoadScene("ChSelect_online");
             Host.step();
-            push(pad, down);
-            ringOn("Mod", "Sudden death timer");
+            push(pad, right);
+            ringOn("Mod", "Fix held leave button");
+            Host.press(pad.buttonSouth);
+            Assert.False(Features.fixHeldLeave.Value);
+            for (int n = 0; n < 3; n++) push(pad, up);
+            ringOn("Mod", "Overwrite settings menu");
 
             Host.press(pad.rightShoulder);
             ringOn("Match options", "Natural ability spawning");

@@ -104,12 +104,13 @@ namespace SuperBoplBattle.Tests
         }
 
         [Fact]
-        public void MatchCardsWriteTheirEntriesAndTheAmountSlidersKeepTheirSumAtMost100()
+        public void AmountAndToggleCardsWriteTheirEntriesAndTheAmountSlidersKeepTheirSumAtMost100()
         {
             PanelTree.open();
             Host.press(Keyboard.current.digit2Key);
             PanelTree.click("Abilities amount", "Fixed", "2");
             Assert.Equal(2, Settings.Get().TrueNumberOfAbilities);
+            Assert.Equal(UiKit.yellow, PanelTree.find("Abilities amount", "Fixed", "2").GetComponent<UnityEngine.UI.Button>().colors.normalColor);
             PanelTree.click("Abilities amount", "Random");
             Assert.True(Rando.amountOn.Value);
             Assert.False(PanelTree.find("Abilities amount", "Fixed").gameObject.activeSelf);
@@ -123,20 +124,20 @@ namespace SuperBoplBattle.Tests
             Host.step();
             Assert.Equal("3 abilities: 0%", PanelTree.find("Abilities amount", "Title").GetComponentsInChildren<TextMeshProUGUI>(true)[1].text);
 
-            PanelTree.click("Cooldown multiplier", "Random");
-            Assert.True(Rando.cooldownOn.Value);
-            PanelTree.click("Cooldown multiplier", "Option");
-            Assert.True(Rando.cooldownUnique.Value);
-            GameObject range = PanelTree.at("Cooldown multiplier", "Randomized", "Lane");
-            EventSystem.Down(range, position: PanelTree.step(range, 2, 21));
-            EventSystem.Down(range, position: PanelTree.step(range, 19, 21));
-            Assert.Equal((2d, 19d), (Rando.cooldownMin.Value, Rando.cooldownMax.Value));
-            GameObject jumps = PanelTree.at("Jumps amount", "Fixed", "Lane");
-            EventSystem.Down(jumps, position: PanelTree.step(jumps, 2, 3));
-            Assert.Equal(3d, Features.jumps.Value);
-            PanelTree.click("Cooldown multiplier", "Random");
-            Assert.False(Rando.cooldownOn.Value);
-            Assert.False(PanelTree.find("Cooldown multiplier", "Option").gameObject.activeSelf);
+            foreach (var (title, fixedEntry, on, chance) in new[] {
+                ("Hide abilities", Features.hideAbilities, Rando.hideOn, Rando.hideChance),
+                ("Randomize abilities after use", Features.rerollAfterUse, Rando.rerollOn, Rando.rerollChance) })
+            {
+                PanelTree.click(title, "Fixed", "Switch");
+                Assert.True(fixedEntry.Value);
+                PanelTree.click(title, "Random");
+                Assert.True(on.Value);
+                GameObject lane = PanelTree.at(title, "Randomized", "Lane");
+                EventSystem.Down(lane, position: PanelTree.across(lane, 1));
+                Assert.Equal(100d, chance.Value);
+            }
+            PanelTree.click("Hide abilities", "Option");
+            Assert.True(Rando.hideUnique.Value);
         }
 
         [Fact]
@@ -144,17 +145,19 @@ namespace SuperBoplBattle.Tests
         {
             PanelTree.open();
             Host.press(Keyboard.current.digit2Key);
+            // Each card: its die's entry, fixed entry, range entries and sub pill's entry; a value
+            // set and shown, a range set and shown, and what a press at either end of a lane stores.
             var cards = new (string title, ConfigEntry<bool> on, ConfigEntry<double> value, ConfigEntry<double> min, ConfigEntry<double> max,
-                double set, string shown, double low, double high, string range, double first, double last)[]
+                ConfigEntry<bool> sub, double set, string shown, double low, double high, string range, double first, double last)[]
             {
-                ("Cooldown multiplier", Rando.cooldownOn, Features.cooldownTenths, Rando.cooldownMin, Rando.cooldownMax, 13, "1.3x", 3, 17, "0.3x-1.7x", 0, 20),
-                ("Cast time multiplier", Rando.castOn, Features.castTenths, Rando.castMin, Rando.castMax, 7, "0.7x", 4, 16, "0.4x-1.6x", 0, 20),
-                ("Sudden death", Rando.suddenOn, SuddenDeath.timeEntry, Rando.suddenMin, Rando.suddenMax, 90, "90s", 20, 100, "20s-100s", -1, 120),
-                ("Jump height", Rando.jumpOn, Features.jumpTenths, Rando.jumpMin, Rando.jumpMax, 12, "1.2x", 6, 19, "0.6x-1.9x", 1, 20),
-                ("Jumps amount", Rando.jumpsOn, Features.jumps, Rando.jumpsMin, Rando.jumpsMax, 2, "2", 2, 3, "2-3", 1, 3),
-                ("Player scale", Rando.playerScaleOn, Features.playerScale, Rando.playerScaleMin, Rando.playerScaleMax, 5, "+0.5", -3, 7, "-0.3-+0.7", -20, 20),
-                ("Projectile scale", Rando.projScaleOn, Features.projScaleTenths, Rando.projScaleMin, Rando.projScaleMax, 3, "0.3x", 2, 8, "0.2x-0.8x", 1, 20),
-                ("Projectile speed", Rando.projSpeedOn, Features.projSpeedTenths, Rando.projSpeedMin, Rando.projSpeedMax, 17, "1.7x", 9, 11, "0.9x-1.1x", 1, 20),
+                ("Cooldown multiplier", Rando.cooldownOn, Features.cooldownTenths, Rando.cooldownMin, Rando.cooldownMax, Rando.cooldownUnique, 13, "1.3x", 3, 17, "0.3x-1.7x", 0, 20),
+                ("Cast time multiplier", Rando.castOn, Features.castTenths, Rando.castMin, Rando.castMax, null, 7, "0.7x", 4, 16, "0.4x-1.6x", 0, 20),
+                ("Sudden death", Rando.suddenOn, SuddenDeath.timeEntry, Rando.suddenMin, Rando.suddenMax, Rando.suddenExpose, 90, "90s", 20, 100, "20s-100s", -1, 120),
+                ("Jump height", Rando.jumpOn, Features.jumpTenths, Rando.jumpMin, Rando.jumpMax, null, 12, "1.2x", 6, 19, "0.6x-1.9x", 1, 20),
+                ("Jumps amount", Rando.jumpsOn, Features.jumps, Rando.jumpsMin, Rando.jumpsMax, null, 2, "2", 2, 3, "2-3", 1, 3),
+                ("Player scale", Rando.playerScaleOn, Features.playerScale, Rando.playerScaleMin, Rando.playerScaleMax, Rando.playerScaleUnique, 5, "+0.5", -3, 7, "-0.3-+0.7", -20, 20),
+                ("Projectile scale", Rando.projScaleOn, Features.projScaleTenths, Rando.projScaleMin, Rando.projScaleMax, null, 3, "0.3x", 2, 8, "0.2x-0.8x", 1, 20),
+                ("Projectile speed", Rando.projSpeedOn, Features.projSpeedTenths, Rando.projSpeedMin, Rando.projSpeedMax, null, 17, "1.7x", 9, 11, "0.9x-1.1x", 1, 20),
             };
             foreach (var card in cards)
             {
@@ -171,7 +174,12 @@ namespace SuperBoplBattle.Tests
                 GameObject rangeLane = PanelTree.at(card.title, "Randomized", "Lane");
                 EventSystem.Down(rangeLane, position: PanelTree.across(rangeLane, 1));
                 Assert.Equal((card.low, card.last), (card.min.Value, card.max.Value));
+                if (card.sub == null) continue;
+                PanelTree.click(card.title, "Option");
+                Assert.NotEqual(card.sub.DefaultValue, card.sub.Value);
             }
+            PanelTree.click("Sudden death", "Random");
+            Assert.False(PanelTree.at("Sudden death", "Option").activeSelf);
         }
 
         [Fact]
@@ -225,10 +233,7 @@ namespace SuperBoplBattle.Tests
         }
     }
 
-    /// <summary>
-    /// T2's helpers: the panel opened in the main menu, widgets found by name on the built canvas,
-    /// screen points on lanes, and a lobby whose host this client follows.
-    /// </summary>
+    // T2's helpers: the open panel, widgets found by name on its canvas, points on lanes, a host.
     static class PanelTree
     {
         public static Transform canvas => Resources.FindObjectsOfTypeAll<SettingsMenu>().Single().transform.GetChild(0);
@@ -241,9 +246,7 @@ namespace SuperBoplBattle.Tests
             Assert.True(find("Panel").gameObject.activeSelf);
         }
 
-        /// <summary>
-        /// Each name is looked for breadth first under the one before it, from the canvas.
-        /// </summary>
+        // Each name is looked for breadth first under the one before it, from the canvas.
         public static Transform find(params string[] path) => find(canvas, path);
 
         public static Transform find(Transform from, params string[] path)
@@ -268,9 +271,7 @@ namespace SuperBoplBattle.Tests
 
         public static string text(params string[] path) => find(path).GetComponentInChildren<TextMeshProUGUI>().text;
 
-        /// <summary>
-        /// Clicks the object and runs a frame, so the controls redraw.
-        /// </summary>
+        // Clicks and runs a frame, so the controls redraw.
         public static void click(params string[] path)
         {
             EventSystem.Click(at(path));
@@ -283,30 +284,22 @@ namespace SuperBoplBattle.Tests
             return rect.TransformPoint(rect.rect.center);
         }
 
-        /// <summary>
-        /// The screen point at a fraction of the object's width, at its middle height.
-        /// </summary>
+        // The screen point at a fraction of the width, at mid height.
         public static Vector2 across(GameObject item, float fraction)
         {
             Rect rect = ((RectTransform)item.transform).rect;
             return item.transform.TransformPoint(new Vector3(rect.xMin + rect.width * fraction, rect.center.y, 0));
         }
 
-        /// <summary>
-        /// The screen point of a step on a track or range lane, whose travel is inset by the knob's
-        /// 17-pixel radius at both ends.
-        /// </summary>
+        // The screen point of a step on a lane, whose travel is inset by the knob's 17-pixel radius.
         public static Vector2 step(GameObject lane, int step, int count)
         {
             Rect rect = ((RectTransform)lane.transform).rect;
             return lane.transform.TransformPoint(new Vector3(rect.xMin + 17 + (rect.width - 34) * step / (count - 1), rect.center.y, 0));
         }
 
-        /// <summary>
-        /// Puts this client in a lobby whose host publishes an empty settings body, and polls once.
-        /// The poll timer is static and keeps the time of an earlier test's world, so it is moved
-        /// back.
-        /// </summary>
+        // Joins a lobby whose host publishes an empty body and polls at once: the static poll timer
+        // keeps an earlier world's time, so it is moved back.
         public static void follow()
         {
             SteamClient.IsValid = true;
