@@ -28,6 +28,7 @@ namespace SuperBoplBattle.Tests
             Rando.all.Clear();
             AbilitySettings.all.Clear();
             AbilitySettings.settings.Clear();
+            Traverse.Create(typeof(AbilitySettings)).Field("infos").Method("Clear").GetValue();
             Traverse sync = Traverse.Create(typeof(OnlineSync));
             sync.Field("lastPoll").SetValue(-1f);
             sync.Field("lobbyId").SetValue(0UL);
