@@ -87,7 +87,9 @@ namespace SuperBoplBattle.Tests
             GameWorld.LocalRound(2);
             (BlackHole hole, DPhysicsCircle marker, DPhysicsCircle revival) = near();
             spawn<MeteorSmash>("Meteor").Smash();
-            Assert.True(velocity(hole) > 100);
+            // The plug-in's push, 7 * 10 * 35 / 3 / 1.5, and the game's own push of 10, tripled
+            // instead of divided by the mass 10.
+            Assert.InRange(velocity(hole), 574, 575);
             Assert.True((double)marker.velocity.x > 1);
             Assert.True((double)revival.velocity.y > 1);
         }

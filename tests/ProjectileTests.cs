@@ -86,10 +86,13 @@ namespace SuperBoplBattle.Tests
         {
             Host.start("[Match]\nProjectileSpeedTenths = 20\n");
             GameWorld.LocalRound(3);
-            // A quick throw charged one second: 8 + 10, doubled, and again on the next throw.
+            // A quick throw charged one second: 8 + 10, doubled; a full charge: the throw speed
+            // 20, doubled, and the same again on the next throw.
             MachoThrow2 thrower = spawn<MachoThrow2>("Throw");
             Assert.Equal(36, (double)thrower.Fire().GetComponent<BoplBody>().StartVelocity.x, 6);
-            Assert.Equal(36, (double)thrower.Fire().GetComponent<BoplBody>().StartVelocity.x, 6);
+            thrower.charge = (Fix)5L;
+            Assert.Equal(40, (double)thrower.Fire().GetComponent<BoplBody>().StartVelocity.x, 6);
+            Assert.Equal(40, (double)thrower.Fire().GetComponent<BoplBody>().StartVelocity.x, 6);
             Fireball fireball = new GameObject("Fireball").AddComponent<Fireball>();
             fireball.Initialize(new Vec2(Fix.One, Fix.Zero));
             Assert.Equal(20, (double)Traverse.Create(fireball).Field("velocity").GetValue<Vec2>().x, 6);
