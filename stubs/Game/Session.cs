@@ -61,7 +61,8 @@ public class GameSessionHandler : MonoBehaviour
     }
 
     // Each player gets a slime carrying its first NumberOfAbilities abilities; a random entry is
-    // replaced by a pick from RandomAbility, whose sprite is written back to the player's icons.
+    // replaced by a pick from RandomAbility, whose sprite is written back to the player's icons
+    // (an all-random loadout without an offensive pick has its last entry picked once more).
     public void SpawnPlayers()
     {
         List<Player> players = PlayerHandler.Get().PlayerList();
@@ -73,6 +74,8 @@ public class GameSessionHandler : MonoBehaviour
             List<GameObject> prefabs = new List<GameObject>();
             List<Sprite> sprites = new List<Sprite>();
             player.CurrentAbilities = new List<GameObject>();
+            int count = Mathf.Min(player.Abilities.Count, allowed);
+            bool allRandom = player.Abilities.GetRange(0, count).TrueForAll(a => a.GetComponent<RandomAbility>() != null), offensive = false;
             for (int i = 0; i < player.Abilities.Count && i < allowed; i++)
             {
                 GameObject prefab = player.Abilities[i];
@@ -81,6 +84,9 @@ public class GameSessionHandler : MonoBehaviour
                 if (random != null)
                 {
                     NamedSprite pick = RandomAbility.GetRandomAbilityPrefab(random.abilityIcons, random.abilityIcons_demo);
+                    offensive |= pick.isOffensiveAbility;
+                    // An all-random loadout with no offensive pick has its last slot picked once more.
+                    if (allRandom && !offensive && i == count - 1) pick = RandomAbility.GetRandomAbilityPrefab(random.abilityIcons, random.abilityIcons_demo);
                     prefab = pick.associatedGameObject;
                     sprite = pick.sprite;
                     if (i < player.AbilityIcons.Count) player.AbilityIcons[i] = sprite;
