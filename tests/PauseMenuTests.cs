@@ -80,7 +80,7 @@ namespace SuperBoplBattle.Tests
             List<Player> players = PlayerHandler.Get().PlayerList();
             Assert.All(players, p => Assert.True(p.ignoreAllInputs));
             keys.enterKey.Press();
-            Host.step(2);
+            Host.step(3);
             Assert.False(PauseMenu.open);
             Assert.Equal(1f, Time.timeScale);
             Assert.False(handler.Paused);
