@@ -166,7 +166,7 @@ namespace SuperBoplBattle
 			var player = PlayerHandler.Get().GetPlayer(slime.playerNumber);
 			if (player != null && player.CurrentAbilities != null && index < player.CurrentAbilities.Count)
 			{
-				player.CurrentAbilities[index] = instance;
+				player.CurrentAbilities[index] = picked.associatedGameObject;
 			}
 			if (slime.AbilityReadyIndicators != null && index < slime.AbilityReadyIndicators.Length && slime.AbilityReadyIndicators[index] != null)
 			{
