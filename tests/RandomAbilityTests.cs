@@ -72,7 +72,7 @@ namespace SuperBoplBattle.Tests
                 Assert.Equal("Bow", RandomAbility.GetRandomAbilityPrefab(icons, icons, rock).name);
             // With every allowed ability excluded or banned, banned ones are offered before nothing.
             allow("Rock");
-            List<NamedSprite> offers = Enumerable.Range(0, 40).Select(_ => RandomAbility.GetRandomAbilityPrefab(icons, icons, rock)).ToList();
+            List<NamedSprite> offers = Enumerable.Range(0, 400).Select(_ => RandomAbility.GetRandomAbilityPrefab(icons, icons, rock)).ToList();
             Assert.DoesNotContain(offers, s => s.sprite == rock || s.associatedGameObject == null || s.name == "Random");
             BannedAbilities.setAllIn(icons, true);
             offers = Enumerable.Range(0, 40).Select(_ => RandomAbility.GetRandomAbilityPrefab(icons, icons)).ToList();
