@@ -5,7 +5,6 @@
  * (online, once every connection is ready or won), and with Overwrite pause menu a leave press opens
  * the pause menu, while the start press that resumes from it must be let go before it continues.
  */
-using BoplFixedMath;
 using Steamworks;
 using UnityEngine;
 using UnityEngine.InputSystem;
