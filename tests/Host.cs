@@ -43,6 +43,7 @@ namespace SuperBoplBattle.Tests
             menu.Field("open").SetValue(false);
             menu.Field("closedFrame").SetValue(-1);
             Traverse.Create(typeof(PauseMenu)).Property("open").SetValue(false);
+            Traverse.Create(typeof(PauseMenu)).Field("closedFrame").SetValue(-1);
             Directory.CreateDirectory(Path.GetDirectoryName(configPath));
             Directory.SetCurrentDirectory(folder);
             File.Delete(configPath);
