@@ -364,7 +364,9 @@ public class SettingsMenu : MonoBehaviour {
 		catch (System.Exception error) {
 			failed = true;
 			Plugin.log.LogError(error);
-			if (root != null) Destroy(root);
+			// Destroy waits for the end of the frame, so root is cleared at once for the rest of
+			// this Update, which would otherwise go on to the unbuilt corner button.
+			if (root != null) { Destroy(root); root = null; }
 		}
 	}
 
