@@ -22,8 +22,11 @@ namespace SuperBoplBattle.Tests
         {
             Overlay.start();
             Host.press(Keyboard.current.tabKey);
+            // Nothing changed since the first frame's write: no frame writes.
+            File.Delete(Host.configPath);
+            Host.step();
+            Assert.False(File.Exists(Host.configPath));
             Overlay.flip("Auto continue");
-            Assert.Contains("AutoContinue = false", file);
             Host.step();
             Assert.Contains("AutoContinue = true", file);
             Mouse.current.leftButton.Press();
