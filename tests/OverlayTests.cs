@@ -3,7 +3,7 @@
  * overlay builds in a menu scene), S3 open and close (issue 4: Tab opens it), S4 page switching
  * (issue 4: the page buttons switch pages), S5 pausing a local round, S6 saving on close and quit,
  * S7 the game's settings button, S20 label shift, S21 score-screen freeze, and issue 4's repeat
- * button (UiKit.repeatButton).
+ * button (UiKit.repeatButton on a track's arrow).
  */
 using System;
 using System.IO;
@@ -416,6 +416,32 @@ namespace SuperBoplBattle.Tests
             Assert.Equal(1f, Time.timeScale);
             Host.step(60);
             Assert.Equal("Level", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        }
+
+        [Fact]
+        public void AHeldTrackArrowStepsOnPressThenRepeatsUntilLetGo()
+        {
+            Overlay.start();
+            // No built row has a non-inline track (cards mark theirs inline), so the Hide abilities
+            // chance is built as a General page row would build a track.
+            SettingsEntry chance = SettingsEntries.matchCards()[1].randomEntries[0];
+            RectTransform row = UiKit.rect("Row", Overlay.canvas.transform);
+            row.sizeDelta = new Vector2(600, 80);
+            Controls.build(row, chance);
+            GameObject next = row.GetComponentsInChildren<RepeatInput>(false).Last().gameObject;
+            int start = chance.get();
+            EventSystem.Down(next);
+            Host.step();
+            Assert.Equal(start + 1, chance.get());
+            Host.step(20);
+            Assert.Equal(start + 1, chance.get());
+            // Repeats from 0.4 s every 0.07 s: about nine more by 1 s.
+            Host.step(40);
+            Assert.InRange(chance.get(), start + 9, start + 11);
+            int held = chance.get();
+            EventSystem.Up(next);
+            Host.step(30);
+            Assert.Equal(held, chance.get());
         }
     }
 }
