@@ -8,7 +8,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using BepInEx.Configuration;
 using HarmonyLib;
 using Steamworks;
 using Steamworks.Data;
@@ -44,9 +43,9 @@ namespace SuperBoplBattle.Tests
             EventSystem.Click(part(label).GetComponentInChildren<Button>(true).gameObject);
         }
 
-        public static void click(string name, PointerEventData.InputButton button = PointerEventData.InputButton.Left)
+        public static void click(string name)
         {
-            Assert.NotNull(EventSystem.Click(part(name), button));
+            Assert.NotNull(EventSystem.Click(part(name)));
             Host.step();
         }
 
@@ -194,7 +193,8 @@ namespace SuperBoplBattle.Tests
             Transform[] all = Overlay.canvas.GetComponentsInChildren<Transform>(true);
             string[] names = { "General", "Match", "Abilities" };
             Button[] tabs = names.Select(n => all.First(t => t.name == n).GetComponent<Button>()).ToArray();
-            GameObject[] pages = { Overlay.part("Content"), all.First(t => t.name == "Match" && t.GetComponent<Button>() == null).gameObject, all.First(t => t.name == "Abilities" && t.GetComponent<Button>() == null).gameObject };
+            // The General page is the "Content" rect; the other two share their tab's name.
+            GameObject[] pages = names.Select(n => all.First(t => t.name == (n == "General" ? "Content" : n) && t.GetComponent<Button>() == null).gameObject).ToArray();
             System.Collections.Generic.List<string> played = AudioManager.Get().Played;
             int sounds = 0;
             void shows(int page, bool sound = true)
