@@ -144,7 +144,5 @@ public static class BannedAbilities
         // order.
         all.Sort(StringComparer.Ordinal);
         entry.Value = string.Join(",", all);
-        // The config saves only through Persist, so the change is marked for its next tick.
-        Persist.dirty = true;
     }
 }

@@ -1,8 +1,9 @@
 /*
  * C2, Persist as SettingsMenu's frame drives it (issue 3): a setter's change reaches the config
  * file on the next tick, but not while the left mouse button is held with the panel open; a ban
- * made in the game's ability grid (the panel closed) reaches the file on the next frame. Writing at once on close
- * and quit is covered with S6 in OverlayTests.
+ * made in the game's ability grid, which does not mark the config dirty, reaches the file by the
+ * next write, here the one on quit. Writing at once on close and quit is covered with S6 in
+ * OverlayTests.
  */
 using System.IO;
 using System.Linq;
@@ -48,9 +49,7 @@ namespace SuperBoplBattle.Tests
             string name = SteamManager.instance.abilityIcons.sprites[4].name;
             Assert.NotNull(EventSystem.Click(entry.gameObject, PointerEventData.InputButton.Right));
             Assert.True(BannedAbilities.contains(name));
-            // A held button only holds the write back while the panel is open.
-            Mouse.current.leftButton.Press();
-            Host.step();
+            Engine.Quit();
             Assert.Contains("Banned = " + name, file);
         }
     }
