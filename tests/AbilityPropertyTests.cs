@@ -25,19 +25,15 @@ namespace SuperBoplBattle.Tests
             Host.step();
         }
 
-        static SlimeController slime(int id) => Object.FindObjectsOfType<SlimeController>().Single(s => s.GetPlayerId() == id);
 
         // The player uses the named ability: from its slots, or else picked up into the third slot.
         static T use<T>(int id, string name) where T : Component
         {
-            SlimeController player = slime(id);
+            SlimeController player = Host.slime(id);
             int slot = player.abilities.FindIndex(a => a.name == name + "(Clone)");
             if (slot < 0)
             {
-                NamedSprite icon = SteamManager.instance.abilityIcons.sprites.Single(s => s.name == name);
-                GameObject copy = FixTransform.InstantiateFixed(icon.associatedGameObject, Vec2.zero);
-                copy.SetActive(false);
-                player.AddAdditionalAbility(copy.GetComponent<AbilityMonoBehaviour>(), icon.sprite, icon.associatedGameObject);
+                Host.pickUp<AbilityMonoBehaviour>(player, name);
                 slot = 2;
             }
             player.EnterAbility(slot, false);
@@ -190,7 +186,7 @@ namespace SuperBoplBattle.Tests
             round("MineActivationTimeTenths = 20\nMineBlowUpTimeTenths = 20\nMineTriggerAreaTenths = 20\n");
             ThrowItem2 thrower = use<ThrowItem2>(1, "Mine");
             // The thrower stays out of reach; player 2 stands 4 away, outside the game's radius 3.
-            slime(1).GetComponent<PlayerBody>().position = new Vec2((Fix)(-20L), Fix.Zero);
+            Host.slime(1).GetComponent<PlayerBody>().position = new Vec2((Fix)(-20L), Fix.Zero);
             GameObject item = thrower.Fire();
             Mine mine = item.GetComponent<Mine>();
             void late(int n) { for (int i = 0; i < n; i++) mine.LateUpdateSim(dt); }
@@ -211,11 +207,11 @@ namespace SuperBoplBattle.Tests
             use<Teleport>(1, "Teleport"); // the first cast places the marker 5 ahead
             TeleportIndicator marker = Object.FindObjectOfType<TeleportIndicator>();
             Assert.Equal(2f, marker.GetComponent<ParticleSystem>().shape.radius);
-            PlayerBody other = slime(2).GetComponent<PlayerBody>();
+            PlayerBody other = Host.slime(2).GetComponent<PlayerBody>();
             other.position = new Vec2((Fix)1.5, Fix.Zero); // outside the game's player radius 1
             BoplBody box = crate(3); // outside the game's radius 2
-            slime(1).EnterAbility(2, false);
-            near(5, slime(1).GetComponent<PlayerBody>().position.x);
+            Host.slime(1).EnterAbility(2, false);
+            near(5, Host.slime(1).GetComponent<PlayerBody>().position.x);
             near(6.5, other.position.x);
             near(8, box.position.x);
         }

@@ -14,20 +14,14 @@ namespace SuperBoplBattle.Tests
 {
     public class BlackHoleTests
     {
-        static T spawn<T>(string ability, long x = 0) where T : Component
-        {
-            GameObject prefab = SteamManager.instance.abilityIcons.sprites.First(s => s.name == ability).associatedGameObject;
-            return FixTransform.InstantiateFixed(prefab, new Vec2((Fix)x, Fix.Zero)).GetComponent<T>();
-        }
-
         // Whether the black hole ability can still be cast after each of a number of claps.
         static bool[] claps(int count)
         {
-            BlackHoleClap clap = spawn<BlackHoleClap>("Black hole");
+            BlackHoleClap clap = Host.spawn<BlackHoleClap>("Black hole");
             return Enumerable.Range(0, count).Select(_ => { clap.FireCommon(); return clap.GetComponent<Ability>().isCastable; }).ToArray();
         }
 
-        static double mass() => (double)spawn<BlackHoleClap>("Black hole").FireCommon().GetComponent<BlackHole>().GetMass();
+        static double mass() => (double)Host.spawn<BlackHoleClap>("Black hole").FireCommon().GetComponent<BlackHole>().GetMass();
 
         static double velocity(BlackHole hole) => (double)Traverse.Create(hole).Field("velocity").GetValue<Vec2>().x;
 
@@ -86,7 +80,7 @@ namespace SuperBoplBattle.Tests
             Host.start("[Abilities]\nBlackHolePushable = true\nTeleportPushable = true\nRevivalPushable = true\n");
             GameWorld.LocalRound(2);
             (BlackHole hole, DPhysicsCircle marker, DPhysicsCircle revival) = near();
-            spawn<MeteorSmash>("Meteor").Smash();
+            Host.spawn<MeteorSmash>("Meteor").Smash();
             // The plug-in's push, 7 * 10 * 35 / 3 / 1.5, and the game's own push of 10, tripled
             // instead of divided by the mass 10.
             Assert.InRange(velocity(hole), 574, 575);
@@ -100,10 +94,10 @@ namespace SuperBoplBattle.Tests
             Host.start("[Abilities]\nTeleportPushable = true\n");
             GameWorld.LocalRound(2);
             (BlackHole hole, DPhysicsCircle marker, DPhysicsCircle revival) = near();
-            BlackHole far = spawn<BlackHoleClap>("Black hole", 30).FireCommon().GetComponent<BlackHole>();
-            Teleport distant = spawn<Teleport>("Teleport", 30);
+            BlackHole far = Host.spawn<BlackHoleClap>("Black hole", 30).FireCommon().GetComponent<BlackHole>();
+            Teleport distant = Host.spawn<Teleport>("Teleport", 30);
             distant.CastAbility();
-            spawn<MeteorSmash>("Meteor").Smash();
+            Host.spawn<MeteorSmash>("Meteor").Smash();
             // The game's own shockwave pushes a hole in reach by its force over the mass.
             Assert.Equal(1, velocity(hole), 6);
             Assert.Equal(0, velocity(far));
@@ -116,8 +110,8 @@ namespace SuperBoplBattle.Tests
         // marker two up, all within the meteor's shockwave at the origin.
         static (BlackHole, DPhysicsCircle, DPhysicsCircle) near()
         {
-            BlackHole hole = spawn<BlackHoleClap>("Black hole", 1).FireCommon().GetComponent<BlackHole>();
-            spawn<Teleport>("Teleport", -3).CastAbility();
+            BlackHole hole = Host.spawn<BlackHoleClap>("Black hole", 1).FireCommon().GetComponent<BlackHole>();
+            Host.spawn<Teleport>("Teleport", -3).CastAbility();
             DPhysicsCircle marker = Object.FindObjectOfType<TeleportIndicator>().GetComponent<DPhysicsCircle>();
             GameObject revival = new GameObject("Revive position");
             revival.SetActive(false);

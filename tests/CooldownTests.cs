@@ -17,20 +17,10 @@ namespace SuperBoplBattle.Tests
 {
     public class CooldownTests
     {
-        static SlimeController slime(int id) => Object.FindObjectsOfType<SlimeController>().Single(s => s.GetPlayerId() == id);
 
-        static double cooldown(int id, int slot) => (double)slime(id).abilities[slot].GetCooldown();
+        static double cooldown(int id, int slot) => (double)Host.slime(id).abilities[slot].GetCooldown();
 
         // The game's pickup: an ability of that name takes the slime's last slot.
-        static T pickUp<T>(SlimeController slime, string name) where T : Component
-        {
-            NamedSprite entry = SteamManager.instance.abilityIcons.sprites.First(s => s.name == name);
-            GameObject copy = FixTransform.InstantiateFixed(entry.associatedGameObject, Vec2.zero);
-            copy.SetActive(false);
-            slime.AddAdditionalAbility(copy.GetComponent<AbilityMonoBehaviour>(), entry.sprite, entry.associatedGameObject);
-            return copy.GetComponent<T>();
-        }
-
         // The frames of one of a behaviour's animations, as the game would play them.
         static SpriteFrame[] clip(MonoBehaviour owner, string name)
         {
@@ -43,7 +33,7 @@ namespace SuperBoplBattle.Tests
         {
             Host.start("[Match]\nAbilityCooldownTenths = 5\n");
             GameWorld.LocalRound(2);
-            SlimeController player = slime(1);
+            SlimeController player = Host.slime(1);
             GameObject dash = player.abilities[0].gameObject;
             Mouse.current.leftButton.Press();
             Host.step();
@@ -82,7 +72,7 @@ namespace SuperBoplBattle.Tests
         {
             Host.start("[Match]\nCastTimeTenths = 5\n");
             GameWorld.LocalRound(4);
-            SlimeController caster = slime(4);
+            SlimeController caster = Host.slime(4);
             caster.EnterAbility(1, false);
             CastSpell spell = caster.abilities[1].GetComponent<CastSpell>();
             SpriteAnimator animator = spell.GetComponent<SpriteAnimator>();
@@ -101,12 +91,12 @@ namespace SuperBoplBattle.Tests
         {
             Host.start("[Match]\nCastTimeTenths = 20\n[Abilities]\nTimeStopCastTimeTenths = 5\n");
             GameWorld.LocalRound(4);
-            SlimeController shooter = slime(3);
+            SlimeController shooter = Host.slime(3);
             shooter.EnterAbility(2, false);
             SparkShot shot = shooter.abilities[2].GetComponent<SparkShot>();
             SpriteAnimator slow = shot.GetComponent<SpriteAnimator>();
             slow.Play(clip(shot, "enter"));
-            SlimeController caster = slime(4);
+            SlimeController caster = Host.slime(4);
             caster.EnterAbility(1, false);
             CastSpell spell = caster.abilities[1].GetComponent<CastSpell>();
             SpriteAnimator even = spell.GetComponent<SpriteAnimator>();
@@ -130,7 +120,7 @@ namespace SuperBoplBattle.Tests
         {
             Host.start("[Abilities]\nInvisibilityRechargeWhileInvisible = true\n");
             GameWorld.LocalRound(2);
-            Invisibility invisibility = pickUp<Invisibility>(slime(2), "Invisibility");
+            Invisibility invisibility = Host.pickUp<Invisibility>(Host.slime(2), "Invisibility");
             Gamepad.all.Single().buttonEast.Press();
             Host.step();
             Assert.True(invisibility.invisible);
@@ -148,7 +138,7 @@ namespace SuperBoplBattle.Tests
         {
             Host.start("[Match]\nAbilityCooldownTenths = 5\n");
             GameWorld.LocalRound(2);
-            Invisibility invisibility = pickUp<Invisibility>(slime(2), "Invisibility");
+            Invisibility invisibility = Host.pickUp<Invisibility>(Host.slime(2), "Invisibility");
             Gamepad.all.Single().buttonEast.Press();
             Host.step();
             Assert.Equal(10000, cooldown(2, 2), 6);

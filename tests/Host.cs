@@ -5,6 +5,8 @@
  * first, since Harmony patches are process-wide.
  */
 using System.IO;
+using System.Linq;
+using BoplFixedMath;
 using HarmonyLib;
 using UnityEngine;
 using UnityEngine.InputSystem.Controls;
@@ -59,6 +61,29 @@ namespace SuperBoplBattle.Tests
         {
             Engine.Step(frames);
             Assert.Empty(Engine.Exceptions);
+        }
+
+        public static SlimeController slime(int id) => Object.FindObjectsOfType<SlimeController>().Single(s => s.GetPlayerId() == id);
+
+        /// <summary>
+        /// A copy of the named ability's prefab at x, as the game makes one.
+        /// </summary>
+        public static T spawn<T>(string ability, long x = 0) where T : Component
+        {
+            GameObject prefab = SteamManager.instance.abilityIcons.sprites.First(s => s.name == ability).associatedGameObject;
+            return FixTransform.InstantiateFixed(prefab, new Vec2((Fix)x, Fix.Zero)).GetComponent<T>();
+        }
+
+        /// <summary>
+        /// The slime picks the named ability up, as from a bubble.
+        /// </summary>
+        public static T pickUp<T>(SlimeController slime, string name) where T : Component
+        {
+            NamedSprite entry = SteamManager.instance.abilityIcons.sprites.First(s => s.name == name);
+            GameObject copy = FixTransform.InstantiateFixed(entry.associatedGameObject, Vec2.zero);
+            copy.SetActive(false);
+            slime.AddAdditionalAbility(copy.GetComponent<AbilityMonoBehaviour>(), entry.sprite, entry.associatedGameObject);
+            return copy.GetComponent<T>();
         }
 
         /// <summary>

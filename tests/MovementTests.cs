@@ -14,9 +14,8 @@ namespace SuperBoplBattle.Tests
 {
     public class MovementTests
     {
-        static SlimeController slime(int id) => Object.FindObjectsOfType<SlimeController>().Single(s => s.GetPlayerId() == id);
 
-        static PlayerBody body(int id) => slime(id).GetComponent<PlayerBody>();
+        static PlayerBody body(int id) => Host.slime(id).GetComponent<PlayerBody>();
 
         // The stick angle byte the player's last input read stored (0 right, 64 up, 128 left).
         static int angle(int id) => Traverse.Create(PlayerHandler.Get().GetPlayer(id)).Field("input").Field("joystickAngle").GetValue<byte>();
@@ -147,7 +146,7 @@ namespace SuperBoplBattle.Tests
             Assert.True(rise(1) < falling);
             Traverse.Create(held).Field("ropeBody").SetValue(null);
             // A jump factor of 4 eases the air jump to half the strength.
-            slime(1).GetComponent<PlayerPhysics>().jumpNormalScaleFactor = (Fix)4L;
+            Host.slime(1).GetComponent<PlayerPhysics>().jumpNormalScaleFactor = (Fix)4L;
             keys.spaceKey.Press();
             Host.step();
             keys.spaceKey.Release();
@@ -172,7 +171,7 @@ namespace SuperBoplBattle.Tests
             Host.step();
             keys.spaceKey.Release();
             Assert.Equal(40, rise(1), 3);
-            Assert.Equal(20, (double)slime(1).GetComponent<PlayerPhysics>().jumpStrength, 6);
+            Assert.Equal(20, (double)Host.slime(1).GetComponent<PlayerPhysics>().jumpStrength, 6);
             Host.step(10);
             // The air jump is scaled too.
             keys.spaceKey.Press();

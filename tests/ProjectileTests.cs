@@ -14,20 +14,13 @@ namespace SuperBoplBattle.Tests
 {
     public class ProjectileTests
     {
-        static SlimeController slime(int id) => Object.FindObjectsOfType<SlimeController>().Single(s => s.GetPlayerId() == id);
-
-        static T spawn<T>(string ability) where T : Component
-        {
-            GameObject prefab = SteamManager.instance.abilityIcons.sprites.First(s => s.name == ability).associatedGameObject;
-            return FixTransform.InstantiateFixed(prefab, Vec2.zero).GetComponent<T>();
-        }
 
         static double speed(BoplBody body) => System.Math.Sqrt((double)Vec2.SqrMagnitude(body.velocity));
 
         // Player 3 uses its missile and fires it.
         static GameObject rocket()
         {
-            SlimeController shooter = slime(3);
+            SlimeController shooter = Host.slime(3);
             shooter.EnterAbility(2, false);
             return shooter.abilities[2].GetComponent<SparkShot>().Fire();
         }
@@ -49,12 +42,12 @@ namespace SuperBoplBattle.Tests
         {
             Host.start("[Match]\nProjectileScaleTenths = 20\n");
             GameWorld.LocalRound(3);
-            GameObject grenade = spawn<ThrowItem2>("Grenade").Fire();
+            GameObject grenade = Host.spawn<ThrowItem2>("Grenade").Fire();
             Assert.Equal(2, (double)grenade.GetComponent<DPhysicsCircle>().radius, 6);
             Assert.Equal(30, speed(grenade.GetComponent<BoplBody>()), 3);
-            GameObject copy = spawn<ShootDuplicator>("Duplicator").DuplicateObject(rocket());
+            GameObject copy = Host.spawn<ShootDuplicator>("Duplicator").DuplicateObject(rocket());
             Assert.Equal(2, (double)copy.GetComponent<DPhysicsCircle>().radius, 6);
-            GameObject boulder = spawn<MachoThrow2>("Throw").Fire();
+            GameObject boulder = Host.spawn<MachoThrow2>("Throw").Fire();
             Assert.Equal(1, (double)boulder.GetComponent<DPhysicsCircle>().radius, 6);
             GameObject orb = new GameObject("Orb", typeof(FixTransform), typeof(Projectile), typeof(Orb), typeof(DPhysicsCircle));
             orb.GetComponent<DPhysicsCircle>().Initialize();
@@ -88,7 +81,7 @@ namespace SuperBoplBattle.Tests
             GameWorld.LocalRound(3);
             // A quick throw charged one second: 8 + 10, doubled; a full charge: the throw speed
             // 20, doubled, and the same again on the next throw.
-            MachoThrow2 thrower = spawn<MachoThrow2>("Throw");
+            MachoThrow2 thrower = Host.spawn<MachoThrow2>("Throw");
             Assert.Equal(36, (double)thrower.Fire().GetComponent<BoplBody>().StartVelocity.x, 6);
             thrower.charge = (Fix)5L;
             Assert.Equal(40, (double)thrower.Fire().GetComponent<BoplBody>().StartVelocity.x, 6);
@@ -97,9 +90,9 @@ namespace SuperBoplBattle.Tests
             fireball.Initialize(new Vec2(Fix.One, Fix.Zero));
             Assert.Equal(20, (double)Traverse.Create(fireball).Field("velocity").GetValue<Vec2>().x, 6);
             // A player leaving the ability with the grenade in hand throws it; a dead one drops it.
-            ThrowItem2 hand = spawn<ThrowItem2>("Grenade");
+            ThrowItem2 hand = Host.spawn<ThrowItem2>("Grenade");
             hand.ExitAbility(new AbilityExitInfo());
-            ThrowItem2 dead = spawn<ThrowItem2>("Grenade");
+            ThrowItem2 dead = Host.spawn<ThrowItem2>("Grenade");
             dead.ExitAbility(new AbilityExitInfo { isDead = true });
             BoplBody[] grenades = Object.FindObjectsOfType<Grenade>().Select(g => g.GetComponent<BoplBody>()).ToArray();
             Assert.Equal(new[] { 0d, 30d }, grenades.Select(b => System.Math.Round(speed(b), 3)).OrderBy(v => v));
