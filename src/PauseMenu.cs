@@ -21,7 +21,6 @@ namespace SuperBoplBattle
         /// </summary>
         static PauseMenu instance;
         static int closedFrame = -1;
-        const float holdLimit = 3f;
 
         public static bool open { get; private set; }
 
@@ -48,14 +47,14 @@ namespace SuperBoplBattle
         readonly HashSet<Player> leaveArmed = new HashSet<Player>();
         readonly HashSet<Player> startArmed = new HashSet<Player>();
         /// <summary>
-        /// Each player's ignoreAllInputs value from before the pause, as SettingsMenu keeps it.
+        /// The overlay on the same host, which holds players off input and hands it back.
         /// </summary>
-        readonly Dictionary<Player, bool> ignored = new Dictionary<Player, bool>();
-        float holdClock;
+        SettingsMenu overlay;
 
         void Awake()
         {
             instance = this;
+            overlay = GetComponent<SettingsMenu>();
         }
 
         // Never opens beside the settings overlay.
@@ -75,13 +74,6 @@ namespace SuperBoplBattle
 
         void Update()
         {
-            // As after the overlay, players keep ignoring input until nothing is held or the hold
-            // limit passes, so the press that resumed does not also act in the round.
-            if (ignored.Count > 0 && !open)
-            {
-                holdClock += Time.unscaledDeltaTime;
-                if (!SettingsMenu.inputHeld() || holdClock > holdLimit) releaseInputs();
-            }
             if (!open) return;
             // Raw reads: ScoreInput filters them only inside the score list's LateUpdate.
             for (int i = 0; i < players.Count; i++)
@@ -103,7 +95,7 @@ namespace SuperBoplBattle
             }
             if (confirmed.Count < players.Count) return;
             close();
-            releaseInputs();
+            overlay.releaseInputs();
             GameSessionHandler.LeaveGame();
         }
 
@@ -117,25 +109,13 @@ namespace SuperBoplBattle
             ScoreInput.disarm();
         }
 
-        // Pauses as SettingsMenu.pauseRound does, without its pending settings.
+        // Pauses as SettingsMenu.pauseRound does, without its pending settings; the overlay
+        // hands the inputs back once the menu has closed.
         void pauseRound()
         {
-            if (ignored.Count == 0)
-                foreach (Player player in players)
-                {
-                    ignored[player] = player.ignoreAllInputs;
-                    player.ignoreAllInputs = true;
-                }
-            holdClock = 0;
+            overlay.holdInputs();
             Time.timeScale = 0f;
             InputUpdater.PauseAllRumble();
-        }
-
-        void releaseInputs()
-        {
-            foreach (KeyValuePair<Player, bool> pair in ignored)
-                if (pair.Key != null) pair.Key.ignoreAllInputs = pair.Value;
-            ignored.Clear();
         }
 
         // A dimmed screen under a panel with a title, one row per player and a hint line.

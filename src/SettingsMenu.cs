@@ -122,8 +122,9 @@ public class SettingsMenu : MonoBehaviour {
 		// open.
 		Persist.tick(open && pointerHeld());
 		// After closing, players keep ignoring input until nothing is held or 3 seconds pass, so
-		// the button that closed the panel does not also act in the game.
-		if (ignored.Count > 0 && !open) {
+		// the button that closed the panel does not also act in the game. The pause menu holds
+		// them through the same flags.
+		if (ignored.Count > 0 && !open && !PauseMenu.open) {
 			holdClock += Time.unscaledDeltaTime;
 			if (!inputHeld() || holdClock > holdLimit) releaseInputs();
 		}
@@ -298,7 +299,7 @@ public class SettingsMenu : MonoBehaviour {
 	/// Sticks and the d-pad are not counted, so only buttons, triggers, keys and mouse buttons keep
 	/// player input blocked.
 	/// </summary>
-	internal static bool inputHeld() {
+	static bool inputHeld() {
 		Keyboard keyboard = Keyboard.current;
 		if (keyboard != null && keyboard.anyKey.isPressed) return true;
 		Mouse mouse = Mouse.current;
@@ -316,12 +317,7 @@ public class SettingsMenu : MonoBehaviour {
 	/// </summary>
 	void pauseRound() {
 		roundPaused = true;
-		if (ignored.Count == 0)
-			foreach (Player player in PlayerHandler.Get().PlayerList()) {
-				ignored[player] = player.ignoreAllInputs;
-				player.ignoreAllInputs = true;
-			}
-		holdClock = 0;
+		holdInputs();
 		// the pause menu's own stop, a game can not move outside one
 		Time.timeScale = 0f;
 		InputUpdater.PauseAllRumble();
@@ -338,7 +334,16 @@ public class SettingsMenu : MonoBehaviour {
 		Time.timeScale = 1f;
 	}
 
-	void releaseInputs() {
+	internal void holdInputs() {
+		if (ignored.Count == 0)
+			foreach (Player player in PlayerHandler.Get().PlayerList()) {
+				ignored[player] = player.ignoreAllInputs;
+				player.ignoreAllInputs = true;
+			}
+		holdClock = 0;
+	}
+
+	internal void releaseInputs() {
 		foreach (KeyValuePair<Player, bool> pair in ignored)
 			if (pair.Key is not null) pair.Key.ignoreAllInputs = pair.Value;
 		ignored.Clear();
