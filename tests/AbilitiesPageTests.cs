@@ -179,10 +179,7 @@ namespace SuperBoplBattle.Tests
         /// </summary>
         public static Transform open(System.Action before = null)
         {
-            Host.start();
-            Host.step(2);
-            before?.Invoke();
-            Host.press(Keyboard.current.tabKey);
+            PanelTree.open(null, before);
             return Resources.FindObjectsOfTypeAll<SettingsMenu>().Single().transform.GetChild(0).GetChild(1).GetChild(0);
         }
 

@@ -238,10 +238,14 @@ namespace SuperBoplBattle.Tests
     {
         public static Transform canvas => Resources.FindObjectsOfTypeAll<SettingsMenu>().Single().transform.GetChild(0);
 
-        public static void open(string config = null)
+        /// <summary>
+        /// Starts the plug-in, runs before, and opens the overlay with Tab.
+        /// </summary>
+        public static void open(string config = null, System.Action before = null)
         {
             Host.start(config);
             Host.step(2);
+            before?.Invoke();
             Host.press(Keyboard.current.tabKey);
             Assert.True(find("Panel").gameObject.activeSelf);
         }
