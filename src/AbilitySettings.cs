@@ -355,7 +355,7 @@ namespace SuperBoplBattle {
         /// <summary>
         /// Accessors for private fields read from prefabs when computing base values.
         /// </summary>
-        static readonly AccessTools.FieldRef<CastSpell, BoplFixedMath.Fix> castTime = AccessTools.FieldRefAccess<CastSpell, BoplFixedMath.Fix>("castTime");
+        internal static readonly AccessTools.FieldRef<CastSpell, BoplFixedMath.Fix> castTime = AccessTools.FieldRefAccess<CastSpell, BoplFixedMath.Fix>("castTime");
         /// <summary>
         /// Reflected as a FieldInfo, so baseCast gets frame durations boxed and unboxes them to
         /// int.

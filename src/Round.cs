@@ -381,7 +381,7 @@ namespace SuperBoplBattle
             }
         }
 
-        static RollRow row(string label, double low, double high, bool higherBetter, params double[] values)
+        internal static RollRow row(string label, double low, double high, bool higherBetter, params double[] values)
         {
             RollRow row = new RollRow();
             row.label = label;

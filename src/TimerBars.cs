@@ -26,7 +26,6 @@ namespace SuperBoplBattle
 
         static readonly AccessTools.FieldRef<SlimeController, AbilityMonoBehaviour> activeAbility =
             AccessTools.FieldRefAccess<SlimeController, AbilityMonoBehaviour>("activeAbility");
-        static readonly AccessTools.FieldRef<CastSpell, Fix> castTime = AccessTools.FieldRefAccess<CastSpell, Fix>("castTime");
 
         static GameObject root;
         static readonly Dictionary<SlimeController, RectTransform> bars = new Dictionary<SlimeController, RectTransform>();
@@ -67,7 +66,7 @@ namespace SuperBoplBattle
             Beam beam = ability.GetComponent<Beam>();
             if (beam != null) return part(beam.time, beam.maxTime, out left);
             CastSpell spell = ability.GetComponent<CastSpell>();
-            if (spell != null) return part(spell.time, castTime(spell), out left) || part(spell.spellTime, spell.spellDuration, out left);
+            if (spell != null) return part(spell.time, AbilitySettings.castTime(spell), out left) || part(spell.spellTime, spell.spellDuration, out left);
             left = 0;
             return false;
         }
@@ -81,7 +80,7 @@ namespace SuperBoplBattle
 
         static void show(SlimeController slime, Camera view, float left)
         {
-            if (root == null) build();
+            if (root == null) root = UiKit.overlay("SuperBoplBattleTimers", 500);
             if (!bars.TryGetValue(slime, out RectTransform bar))
             {
                 bar = UiKit.rect("Timer", root.transform);
@@ -97,11 +96,6 @@ namespace SuperBoplBattle
             // units, like ValueLabels.
             bar.position = view.WorldToScreenPoint(slime.transform.position);
             bar.anchoredPosition += new Vector2(0, -below);
-        }
-
-        static void build()
-        {
-            root = UiKit.overlay("SuperBoplBattleTimers", 500);
         }
     }
 }

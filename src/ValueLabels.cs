@@ -35,9 +35,7 @@ namespace SuperBoplBattle
             for (int i = 0; i < values.Length; i++)
             {
                 PropertySetting setting = AbilitySettings.specific[(int)property + i];
-                RollRow row = new RollRow();
-                row.label = setting.title;
-                row.add(values[i], RollColors.hex(values[i], setting.min.Value / 10.0, setting.max.Value / 10.0, setting.higherBetter));
+                RollRow row = Round.row(setting.title, setting.min.Value / 10.0, setting.max.Value / 10.0, setting.higherBetter, values[i]);
                 lines[i] = row.text;
                 longest = Mathf.Max(longest, row.length);
             }
