@@ -212,10 +212,10 @@ namespace SuperBoplBattle.Tests
             Host.step();
         }
 
-        /// <summary>Types into a field and ends the edit, with Enter held when enter.</summary>
+        /// <summary>Presses the field, types into it and ends the edit, with Enter held when enter.</summary>
         public static void type(TMP_InputField field, string typed, bool enter)
         {
-            field.ActivateInputField();
+            EventSystem.Down(field.gameObject);
             field.text = typed;
             if (enter) Keyboard.current.enterKey.Press();
             field.DeactivateInputField();

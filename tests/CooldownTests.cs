@@ -125,8 +125,7 @@ namespace SuperBoplBattle.Tests
             Host.step();
             Assert.True(invisibility.invisible);
             Assert.Equal(8, cooldown(2, 2), 6);
-            // Marks the first cast as seen; only a second cast sets the flag again.
-            invisibility.invisible = false;
+            // The player shows again at the end; the cooldown started at the cast runs on.
             Host.step(470);
             Assert.False(invisibility.invisible);
             Host.step(20);
@@ -142,7 +141,7 @@ namespace SuperBoplBattle.Tests
             Gamepad.all.Single().buttonEast.Press();
             Host.step();
             Assert.Equal(10000, cooldown(2, 2), 6);
-            invisibility.OnInvisibiltyEnded();
+            Host.step(181);
             Assert.False(invisibility.invisible);
             Assert.Equal(4, cooldown(2, 2), 6);
         }

@@ -44,6 +44,9 @@ namespace SuperBoplBattle.Tests
             BannedAbilities.toggle("Rock");
             click(child(popup, "Save"));
             Assert.Equal("Myset", text(child(popup, "Slot 6")));
+            // The field, still selected from the first edit, opens again for a rename.
+            type(nameField(popup), "Mine", false);
+            Assert.Equal("Mine", text(child(popup, "Slot 6")));
 
             Features.hideAbilities.Value = false;
             BannedAbilities.toggle("Rock");
@@ -55,7 +58,7 @@ namespace SuperBoplBattle.Tests
             Host.press(Keyboard.current.escapeKey);
             string file = File.ReadAllText(Host.configPath);
             Assert.Contains("[Presets]", file);
-            Assert.Contains("Slot6 = Myset|MA|", file);
+            Assert.Contains("Slot6 = Mine|MA|", file);
             Assert.Contains("Match.HideAbilities=true", file);
         }
 

@@ -6,7 +6,7 @@
  * player's random slots include an offensive ability, mirrored players get the same ability per
  * slot, also after use. G6 natural ability spawning off (NaturalSpawns). G7 reroll after use
  * (Reroll): a used ability turns into another one on cooldown, lasting ones after a live exit,
- * tesla coil after two uses, invisibility once it has fired.
+ * tesla coil after two uses, a teleport on its second press, invisibility once it has fired.
  */
 using System.Collections.Generic;
 using System.Linq;
@@ -53,12 +53,12 @@ namespace SuperBoplBattle.Tests
             Host.start();
             GameWorld.LocalRound(3);
             RandomAbility letter = Loadout.entry("Random").associatedGameObject.GetComponent<RandomAbility>();
-            letter.abilityIcons_demo = new NamedSpriteList { sprites = icons.sprites.Take(2).Append(Loadout.entry("Bow")).ToList() };
+            List<string> demo = letter.abilityIcons_demo.sprites.Select(s => s.name).ToList();
             Loadout.spawn("Random", "Random", "Random");
-            Assert.All(rolled(), name => Assert.Equal("Bow", name));
+            Assert.All(rolled(), name => Assert.Contains(name, demo));
             SteamManager.instance.dlc.GrantForTest();
             Loadout.spawn("Random", "Random", "Random");
-            Assert.Contains(rolled(), name => name != "Bow");
+            Assert.Contains(rolled(), name => !demo.Contains(name));
         }
 
         [Fact]
@@ -183,8 +183,7 @@ namespace SuperBoplBattle.Tests
             slime.EnterAbility(1, false);
             Host.step(5);
             Assert.Equal("Invisibility", Loadout.name(slime, 1));
-            slime.abilities[1].GetComponent<Invisibility>().OnInvisibiltyEnded();
-            Host.step();
+            Host.step(180);
             Assert.NotEqual("Invisibility", Loadout.name(slime, 1));
 
             slime.EnterAbility(2, false);
@@ -194,6 +193,13 @@ namespace SuperBoplBattle.Tests
             // A clone carries the rerolled abilities, made from their prefabs.
             SlimeController clone = slime.GetPlayerCollision().SpawnClone(new Vec2((Fix)2L, Fix.Zero), false);
             Assert.Equal(slime.abilities.Select(a => a.name), clone.abilities.Select(a => a.name));
+
+            // A teleport changes on its second press, the jump to the marker the first one placed.
+            slime = Loadout.spawn("Teleport")[0];
+            slime.EnterAbility(0, false);
+            Assert.Equal("Teleport", Loadout.name(slime, 0));
+            slime.EnterAbility(0, false);
+            Assert.NotEqual("Teleport", Loadout.name(slime, 0));
         }
     }
 }

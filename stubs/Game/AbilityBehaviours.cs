@@ -3,7 +3,8 @@
  * Beam, CastSpell, Roll, Invisibility, HookshotInstant with its Rope, MagnetGun, Spike, SpikeAttack,
  * RocketEngine, ShootQuantum, QuantumTunnel, ScaleChanger, ShootScaleChange, PlaceSparkNode),
  * written from the plug-in's callers. Each keeps its game values in the fields the plug-in reads and
- * a running time or result beside them; OnEnterAbility starts it and UpdateSim steps it.
+ * a running time or result beside them; OnEnterAbility starts it and UpdateSim steps it (an
+ * invisibility ends in its frame update).
  * Methods the plug-in patches are marked NoInlining, so no caller skips its patches.
  */
 using System.Runtime.CompilerServices;
@@ -194,13 +195,16 @@ public class Roll : MonoBehaviour
     }
 }
 
-// Invisibility: while invisible the cooldown waits (a huge value); it starts when the player shows again.
+// Invisibility: while invisible the cooldown waits (a huge value); the player shows again after the
+// invisibility's length, and the cooldown starts then.
 public class Invisibility : MonoBehaviour
 {
     private InstantAbility ia;
     private Fix cooldown = (Fix)8L;
-    // stand-in: whether the player is invisible
+    private Fix duration = (Fix)3L;
+    // stand-in: whether the player is invisible, and the sim time it ends
     public bool invisible;
+    private Fix endTime;
 
     private void Awake()
     {
@@ -211,13 +215,20 @@ public class Invisibility : MonoBehaviour
     public void CastInvisibility()
     {
         invisible = true;
+        endTime = Updater.SimTimeSinceLevelLoaded + duration;
         ia.SetCoolDown((Fix)10000L);
+    }
+
+    private void Update()
+    {
+        if (!invisible || Updater.SimTimeSinceLevelLoaded < endTime) return;
+        invisible = false;
+        OnInvisibiltyEnded();
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void OnInvisibiltyEnded()
     {
-        invisible = false;
         ia.SetCoolDown(cooldown);
     }
 }

@@ -1,12 +1,14 @@
 /*
  * Stand-in only: the game's ability icon list and ability prefabs, which the real game loads from
  * its assets. IconList() builds a new list: entry 0 "No ability" (no prefab), entry 1 "Random"
- * (a prefab with RandomAbility over this list), then one entry per vanilla ability with a sprite of
- * its name and a prefab carrying its behaviours with the game values in their fields. The prefabs
- * (and the objects they spawn) sit under an inactive holder kept across scene loads, so they never
- * run, like assets, while their copies come out active.
+ * (a prefab with RandomAbility over this list, and over a shorter demo list: entries 0 and 1 and
+ * some of the abilities), then one entry per vanilla ability with a sprite of its name and a prefab
+ * carrying its behaviours with the game values in their fields. The prefabs (and the objects they
+ * spawn) sit under an inactive holder kept across scene loads, so they never run, like assets,
+ * while their copies come out active.
  */
 using System;
+using System.Linq;
 using BoplFixedMath;
 using UnityEngine;
 
@@ -16,6 +18,8 @@ public static class AbilityPrefabs
     static readonly string[] names = { "Dash", "Grenade", "Bow", "Engine", "Blink gun", "Gust", "Growth ray", "Rock", "Missile", "Spike", "Time stop", "Smoke", "Platform", "Revival", "Roll", "Shrink ray", "Black hole", "Invisibility", "Meteor", "Throw", "Push", "Tesla coil", "Mine", "Teleport", "Drill", "Grappling hook", "Beam", "Duplicator", "Magnet gun" };
     static readonly string[] offensive = { "Grenade", "Bow", "Missile", "Spike", "Rock", "Black hole", "Meteor", "Throw", "Tesla coil", "Mine", "Drill", "Beam" };
     static readonly string[] instant = { "Engine", "Gust", "Revival", "Invisibility", "Teleport", "Grappling hook" };
+    // the abilities a demo holds
+    static readonly string[] demo = { "Dash", "Grenade", "Bow", "Engine", "Gust", "Rock", "Missile", "Spike", "Smoke", "Roll", "Push", "Mine" };
 
     public static NamedSpriteList IconList()
     {
@@ -29,7 +33,6 @@ public static class AbilityPrefabs
         GameObject random = Part(holder, "Random");
         RandomAbility letter = random.AddComponent<RandomAbility>();
         letter.abilityIcons = list;
-        letter.abilityIcons_demo = list;
         list.sprites.Add(new NamedSprite { name = "Random", sprite = Icon(texture, "Random"), associatedGameObject = random });
 
         foreach (string name in names)
@@ -42,6 +45,7 @@ public static class AbilityPrefabs
                 isOffensiveAbility = Array.IndexOf(offensive, name) >= 0,
             });
         }
+        letter.abilityIcons_demo = new NamedSpriteList { sprites = list.sprites.Where((entry, i) => i < 2 || Array.IndexOf(demo, entry.name) >= 0).ToList() };
         return list;
     }
 

@@ -156,11 +156,13 @@ public class BlackHoleClap : MonoBehaviour
     }
 }
 
-// The teleport ability: the first cast places a marker ahead, the next one teleports to it.
+// The teleport ability: the first cast places a marker ahead (flagged ignoreNextCooldown), the next
+// one teleports to it and starts the cooldown.
 public class Teleport : MonoBehaviour
 {
     private TeleportIndicator teleportIndicator;
     private InstantAbility instantAbility;
+    private Fix cooldown = (Fix)2L;
     internal GameObject indicatorPrefab;
     internal Vec2 reach = new Vec2((Fix)5L, Fix.Zero);
 
@@ -177,9 +179,11 @@ public class Teleport : MonoBehaviour
         {
             teleportIndicator = FixTransform.InstantiateFixed(indicatorPrefab, here + reach).GetComponent<TeleportIndicator>();
             teleportIndicator.origin = here;
+            instantAbility.ignoreNextCooldown = true;
             return;
         }
         teleportIndicator.DoTeleport();
+        instantAbility.SetCoolDown(cooldown);
         Object.Destroy(teleportIndicator.gameObject);
         teleportIndicator = null;
     }

@@ -7,14 +7,15 @@
  * values use fontSizeMax, and textBounds uses the largest size from fontSizeMin to fontSizeMax that
  * fits the rect. textBounds is the text's box in the rect's local space, placed by alignment.
  * TMP_InputField keeps its text (cut to characterLimit, breaks removed on a single line) mirrored
- * into textComponent; selecting it or ActivateInputField focuses it, and DeactivateInputField (or
- * losing the selection) unfocuses it and invokes onEndEdit with the text. Typing itself is left to
- * tests: they set text and invoke onEndEdit.
+ * into textComponent; selecting it, a press on it (even while still selected) or ActivateInputField
+ * focuses it, and DeactivateInputField (or losing the selection) unfocuses it and invokes onEndEdit
+ * with the text. Typing itself is left to tests: they set text and invoke onEndEdit.
  */
 using System;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.Events;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace TMPro
@@ -215,6 +216,13 @@ namespace TMPro
         }
 
         void OnDisable() => DeactivateInputField();
+
+        // A click opens the field again even while it is still selected from the last edit.
+        public override void OnPointerDown(PointerEventData eventData)
+        {
+            base.OnPointerDown(eventData);
+            if (eventData.button == PointerEventData.InputButton.Left) ActivateInputField();
+        }
 
         internal override void selected() => ActivateInputField();
 
