@@ -144,6 +144,11 @@ namespace SuperBoplBattle.Tests
             Host.step(181);
             Assert.False(invisibility.invisible);
             Assert.Equal(4, cooldown(2, 2), 6);
+            // The halved cooldown counts from the end, not from the cast.
+            Host.step(200);
+            Assert.False(invisibility.invisible);
+            Host.step(50);
+            Assert.True(invisibility.invisible);
         }
     }
 }

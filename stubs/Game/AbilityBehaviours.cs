@@ -196,7 +196,7 @@ public class Roll : MonoBehaviour
 }
 
 // Invisibility: while invisible the cooldown waits (a huge value); the player shows again after the
-// invisibility's length, and the cooldown starts then.
+// invisibility's length, and the cooldown starts then: the count of the slot holding it begins again.
 public class Invisibility : MonoBehaviour
 {
     private InstantAbility ia;
@@ -230,6 +230,7 @@ public class Invisibility : MonoBehaviour
     public void OnInvisibiltyEnded()
     {
         ia.SetCoolDown(cooldown);
+        foreach (SlimeController slime in FindObjectsOfType<SlimeController>()) slime.RestartCooldown(ia);
     }
 }
 

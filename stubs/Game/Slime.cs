@@ -2,7 +2,8 @@
  * Stand-in for the game's SlimeController, written from the plug-in's callers: one player's body in
  * a round with its abilities, cooldown timers and ability badges. UpdateSim moves the body (gravity
  * down to the floor at y = 0), counts the cooldown timers up and reads input in OldUpdate; a timer at
- * or above the ability's cooldown means ready. No renderer, no collisions.
+ * or above the ability's cooldown means ready (an ability can restart its slot's count). No renderer,
+ * no collisions.
  */
 using System.Collections.Generic;
 using BoplFixedMath;
@@ -139,6 +140,13 @@ public class SlimeController : MonoBehaviour
         if (activeAbility != null) activeAbility.gameObject.SetActive(false);
         activeAbility = null;
         suppressInput = exitInfo.isDead;
+    }
+
+    // The cooldown of the slot holding this ability counts again from zero.
+    internal void RestartCooldown(AbilityMonoBehaviour ability)
+    {
+        int index = abilities.IndexOf(ability);
+        if (index >= 0) abilityCooldownTimers[index] = Fix.Zero;
     }
 
     // A picked-up ability becomes the third slot (or replaces it when three are held).
