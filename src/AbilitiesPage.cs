@@ -194,8 +194,8 @@ public class AbilitiesPage
         if (list != null) BannedAbilities.setAllIn(list, banned);
     }
 
-    /// <summary>Toggles the ban on an ability, unless the bans switch is off.</summary>
-    static void ban(string name) { if (Features.bans.Value) BannedAbilities.toggle(name); }
+    /// <summary>Toggles the ban on an ability, unless the bans switch is off or the lobby host sets them.</summary>
+    static void ban(string name) { if (Features.bans.Value && !OnlineSync.following) BannedAbilities.toggle(name); }
 
     /// <summary>
     /// Counts exactly the entries that ensure turns into tiles, so comparing the result with

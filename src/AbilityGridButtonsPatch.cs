@@ -77,7 +77,7 @@ namespace SuperBoplBattle {
         public static void apply(AbilityGrid grid, AbilityGridEntry[] entries, BanLayout layout, bool bans) {
             layout.bans = bans;
             var positions = bans ? layout.shrunk : layout.original;
-            for (var i = 1; i < entries.Length; i++) entries[i].rectTrans.anchoredPosition = positions[i];
+            for (var i = 0; i < entries.Length; i++) entries[i].rectTrans.anchoredPosition = positions[i];
             // Traverse writes the private entrySize so the grid's own code uses the size of the
             // layout being shown.
             Traverse.Create(grid).Field("entrySize").SetValue(bans ? layout.shrunkSize : layout.originalSize);

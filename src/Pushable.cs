@@ -59,6 +59,8 @@ namespace SuperBoplBattle
 
         public static void track(MonoBehaviour item)
         {
+            // Destroyed items are dropped here too, since push may not run for many rounds.
+            tracked.RemoveAll(delegate (MonoBehaviour old) { return old == null; });
             tracked.Add(item);
         }
 

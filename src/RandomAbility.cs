@@ -87,6 +87,14 @@ namespace SuperBoplBattle
 				if (donor >= 0)
 				{
 					var ns = list.sprites[donor];
+					// The padding goes into copies, and the postfix puts the player's own lists back.
+					if (player.Abilities.Count < target)
+					{
+						var own = new Saved { player = player, abilities = player.Abilities, icons = player.AbilityIcons };
+						player.Abilities = new System.Collections.Generic.List<GameObject>(own.abilities);
+						player.AbilityIcons = own.trimmed = new System.Collections.Generic.List<Sprite>(own.icons);
+						__state.Add(own);
+					}
 					// Both lists are padded with the donor entry up to target: one ability with a
 					// target of 3 gains two copies.
 					while (player.Abilities.Count < target) { player.Abilities.Add(ns.associatedGameObject); }
@@ -111,7 +119,7 @@ namespace SuperBoplBattle
 			{
 				// Copies the trimmed icons over the first slots of the original list, so icons
 				// written during spawning survive the restore.
-				for (int i = 0; i < saved.trimmed.Count; i++) { saved.icons[i] = saved.trimmed[i]; }
+				for (int i = 0; i < saved.trimmed.Count && i < saved.icons.Count; i++) { saved.icons[i] = saved.trimmed[i]; }
 				saved.player.Abilities = saved.abilities;
 				saved.player.AbilityIcons = saved.icons;
 			}

@@ -182,7 +182,7 @@ namespace SuperBoplBattle
         {
             // The properties reported true here roll afresh on each ask and are not per round, so
             // rolledRows leaves them out of the panel.
-            return live && propertiesUnique && AbilitySettings.specific[(int)value].rolledOn && Rando.display.Value;
+            return live && propertiesUnique && AbilitySettings.specific[(int)value].rolledOn && !AbilitySettings.specific[(int)value].perRound && Rando.display.Value;
         }
 
         // Rolls everything for the round this handler runs. Online and in replays the

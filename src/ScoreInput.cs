@@ -143,7 +143,7 @@ namespace SuperBoplBattle
                 if (menuOn || Features.fixHeldLeave.Value && !armed(leaveArmed, player.Id, false))
                     result = false;
             }
-            else if (menuOn && !armed(startArmed, player.Id, true))
+            else if (menuOn && !armed(startArmed, player.Id, false))
                 result = false;
         }
 

@@ -148,6 +148,9 @@ namespace SuperBoplBattle.Tests
             Features.bans.Value = true;
             Host.step();
             Assert.Equal(shrunk, rock.anchoredPosition);
+            // The first entry moves with the rest of its row.
+            float x(int index) => ((RectTransform)entry(grid, index).transform).anchoredPosition.x;
+            Assert.Equal(x(2) - x(1), x(1) - x(0), 3);
 
             // The game's own Click only selects.
             entry(grid, "Bow").GetComponent<AbilityGridEntry>().Click();
