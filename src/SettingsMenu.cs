@@ -429,7 +429,7 @@ public class SettingsMenu : MonoBehaviour {
 			RectTransform tab = UiKit.button(p, pageNames[n], pageNames[n], 28, () => switchPage(index));
 			// Tab x is (n - 1) times 256, so -256, 0 and 256 keep the middle tab centred.
 			anchorTop(tab, new((n - 1) * (tabWidth + tabGap), -24), new(tabWidth, 56));
-			UiKit.fit(tab.GetComponentInChildren<TextMeshProUGUI>(), cardGap, 28);
+			UiKit.fit(tab.GetComponentInChildren<TextMeshProUGUI>(), 14, 28);
 			tabs.Add(tab.GetComponent<Button>());
 			nav.addButton(tab, () => switchPage(index), pageNames[n] + " page", null, null);
 		}
@@ -487,18 +487,18 @@ public class SettingsMenu : MonoBehaviour {
 		resetRt.anchorMin = resetRt.anchorMax = resetRt.pivot = new(1, 1);
 		resetRt.anchoredPosition = new(-96, -24);
 		resetRt.sizeDelta = new(160, 56);
-		UiKit.fit(resetRt.GetComponentInChildren<TextMeshProUGUI>(), cardGap, 28);
+		UiKit.fit(resetRt.GetComponentInChildren<TextMeshProUGUI>(), 14, 28);
 		reset = resetRt.gameObject;
 		// Two navigation entries share the button with page-specific labels, each available only
 		// on its page and when not following a host.
 		nav.addButton(resetRt, resetCurrent, "Reset match", null, () => page == 1 && !OnlineSync.following);
 		nav.addButton(resetRt, resetCurrent, "Reset abilities", null, () => page == 2 && !OnlineSync.following);
 		// Placed where the reset button sits; hostLabel shows at most one of the two.
-		TextMeshProUGUI note = UiKit.label(p, "Host settings", cardColumnGap, UiKit.yellow, TextAlignmentOptions.MidlineRight);
+		TextMeshProUGUI note = UiKit.label(p, "Host settings", 24, UiKit.yellow, TextAlignmentOptions.MidlineRight);
 		note.rectTransform.anchorMin = note.rectTransform.anchorMax = note.rectTransform.pivot = new(1, 1);
 		note.rectTransform.anchoredPosition = new(-96, -24);
 		note.rectTransform.sizeDelta = new(tabWidth, 56);
-		UiKit.fit(note, cardGap, cardColumnGap);
+		UiKit.fit(note, 14, 24);
 		hostNote = note.gameObject;
 		RectTransform helpRt = UiKit.rect("Help", p);
 		helpRt.anchorMin = helpRt.anchorMax = helpRt.pivot = new(.5f, 0);
@@ -513,11 +513,11 @@ public class SettingsMenu : MonoBehaviour {
 		UiKit.stretch(helpLabel.rectTransform, Vector2.zero, Vector2.one);
 		helpLabel.rectTransform.offsetMin = new(112, 0);
 		UiKit.fit(helpLabel, 12, 22);
-		RectTransform presetsRt = UiKit.button(p, "Presets", "Presets", cardColumnGap, () => presets.show());
+		RectTransform presetsRt = UiKit.button(p, "Presets", "Presets", 24, () => presets.show());
 		presetsRt.anchorMin = presetsRt.anchorMax = presetsRt.pivot = new(.5f, 0);
 		presetsRt.anchoredPosition = new(110, 18);
 		presetsRt.sizeDelta = new(160, 44);
-		UiKit.fit(presetsRt.GetComponentInChildren<TextMeshProUGUI>(), cardGap, cardColumnGap);
+		UiKit.fit(presetsRt.GetComponentInChildren<TextMeshProUGUI>(), 14, 24);
 		nav.addButton(presetsRt, () => presets.show(), "Presets", null, null);
 		presets = new(p, nav);
 		contact = new(p, nav);
