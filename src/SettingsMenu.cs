@@ -796,14 +796,14 @@ public class SettingsMenu : MonoBehaviour {
 		Color32[] result = new Color32[pixels.Length];
 		for (int i = 0; i < pixels.Length; i++) {
 			int x = i % width, y = i / width;
-			if (background[i]) { result[i] = new((byte)0, 0, 0, 0); continue; }
+			if (background[i]) { result[i] = new(0, 0, 0, 0); continue; }
 			// A pixel next to filled background was reached but refused, so its brightness is
 			// below 110.
 			bool edge = x > 0 && background[i - 1] || x < width - 1 && background[i + 1] || y > 0 && background[i - width] || y < height - 1 && background[i + width];
 			if (!edge) { result[i] = pixels[i]; continue; }
 			// darkness stands in for how much of the line this pixel covers
 			float coverage = Mathf.Clamp01(1 - brightness(pixels[i]) / backgroundBrightness);
-			result[i] = new((byte)0, 0, 0, (byte)Mathf.RoundToInt(coverage * 255));
+			result[i] = new(0, 0, 0, (byte)Mathf.RoundToInt(coverage * 255));
 		}
 		texture.SetPixels32(result);
 		texture.Apply();
