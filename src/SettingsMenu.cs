@@ -734,11 +734,11 @@ public class SettingsMenu : MonoBehaviour {
 
 	// following a host hides the reset button and shows whose settings are in play instead
 	private void hostLabel() {
-		bool listed = OnlineSync.following;
+		bool following = OnlineSync.following;
 		// Page 0 shows neither; the other pages show the reset button or the host note, switching
 		// the active state only when it differs.
-		if (reset.activeSelf != (page >= 1 && !listed)) reset.SetActive(page >= 1 && !listed);
-		if (hostNote.activeSelf != (page >= 1 && listed)) hostNote.SetActive(page >= 1 && listed);
+		if (reset.activeSelf != (page >= 1 && !following)) reset.SetActive(page >= 1 && !following);
+		if (hostNote.activeSelf != (page >= 1 && following)) hostNote.SetActive(page >= 1 && following);
 	}
 
 	private void refresh() {
