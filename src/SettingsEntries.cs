@@ -308,25 +308,25 @@ public static class SettingsEntries
         // Per-round properties use 21 names from 0.0x to 2.0x with 1.0x at stop 10; the rest use
         // 20 names from 0.1x to 2.0x, where stop 9 is 1.0x because multiplierScale starts at 1.
         // Marks 5 and 15 give 0.5x to 1.5x, marks 4 and 19 give 0.5x to 2.0x.
-        var wholeNames = setting.perRound ? instantNames() : cooldownNames();
-        var wholeScale = setting.perRound ? instantScale : multiplierScale;
-        var wholeMarks = setting.perRound ? new[] { 5, 15 } : new[] { 4, 19 };
+        var names = setting.perRound ? instantNames() : cooldownNames();
+        var scale = setting.perRound ? instantScale : multiplierScale;
+        var marks = setting.perRound ? new[] { 5, 15 } : new[] { 4, 19 };
         // A null high records only the fixed default; the random range gets both defaults inside
         // rangeOf.
-        var fixedEntry = defaults(dial(setting.title, wholeNames, setting.perRound ? 10 : 9, wholeScale,
+        var fixedEntry = defaults(dial(setting.title, names, setting.perRound ? 10 : 9, scale,
             () => setting.tenths.Value, value => setting.tenths.Value = value), setting.tenths, null);
-        var randomEntry = rangeOf(wholeNames, wholeMarks, setting.min, setting.max, wholeScale);
+        var randomEntry = rangeOf(names, marks, setting.min, setting.max, scale);
         if (setting.perRound)
         {
             var ability = setting.ability;
             // The base time is read through a delegate on every format and parse, so the dial
             // shows seconds from the current base value rather than one captured here.
-            var whole = setting.cast ? new Func<double>(() => AbilitySettings.baseCast(ability))
-                                     : new Func<double>(() => AbilitySettings.baseCooldown(ability));
+            var baseTime = setting.cast ? new Func<double>(() => AbilitySettings.baseCast(ability))
+                                        : new Func<double>(() => AbilitySettings.baseCooldown(ability));
             // Both wrappers run after dial and rangeOf because they keep the multiplier format and
             // parse that linear installed and fall back to them.
-            seconds(fixedEntry, whole);
-            seconds(randomEntry, whole);
+            seconds(fixedEntry, baseTime);
+            seconds(randomEntry, baseTime);
         }
         else
         {
@@ -344,21 +344,21 @@ public static class SettingsEntries
     }
 
     // Show a multiplier dial as seconds once the base time is known.
-    private static void seconds(SettingsEntry entry, Func<double> whole)
+    private static void seconds(SettingsEntry entry, Func<double> baseTime)
     {
         // The multiplier format and parse are kept for use while the base time is not available.
         var multiplierText = entry.format;
         var multiplierValue = entry.parse;
         entry.format = tenths =>
         {
-            var value = whole();
+            var value = baseTime();
             // A negative base time falls back to the multiplier text; otherwise seconds are base
             // times tenths over ten, rounded to two places, so base 2.5 and 15 tenths give 3.75s.
             return value < 0d ? multiplierText(tenths) : Numbers.text(Math.Round(value * tenths / 10d, 2), 1d) + "s";
         };
         entry.parse = text =>
         {
-            var value = whole();
+            var value = baseTime();
             // A base time of zero or less falls back to the multiplier parse; otherwise typed
             // seconds turn back into tenths, so 5 against base 2.5 gives 20, and negative input
             // becomes 0.
