@@ -74,7 +74,7 @@ namespace SuperBoplBattle
         /// <summary>
         /// Number of equal-width columns that the ring's parent is split into.
         /// </summary>
-        public int chapters = 3;
+        public int columns = 3;
         /// <summary>
         /// When set, its world bounds limit the first automatic focus to controls whose centre lies
         /// inside it.
@@ -248,7 +248,7 @@ namespace SuperBoplBattle
         }
 
         /// <summary>
-        /// Must run before update, because mark, place and chapterOf all use ring and its parent.
+        /// Must run before update, because mark, place and columnOf all use ring and its parent.
         /// Centred anchors and pivot make sizeDelta the ring's full size and position its centre.
         /// </summary>
         public void build(RectTransform parent)
@@ -461,16 +461,16 @@ namespace SuperBoplBattle
 
         /// <summary>
         /// Maps the control's centre into the ring parent's local space and splits the parent's
-        /// width into equal columns. With xMin -600, width 1200 and 3 chapters, x = 100 gives
+        /// width into equal columns. With xMin -600, width 1200 and 3 columns, x = 100 gives
         /// floor(700 / 1200 * 3) = 1; points outside the parent clamp to the first or last column.
         /// </summary>
-        private int chapterOf(Focus item)
+        private int columnOf(Focus item)
         {
             RectTransform parent = (RectTransform)ring.parent;
             item.rect.GetWorldCorners(corners);
             float x = parent.InverseTransformPoint((corners[0] + corners[2]) * 0.5f).x;
             Rect span = parent.rect;
-            return Mathf.Clamp((int)Mathf.Floor((x - span.xMin) / span.width * chapters), 0, chapters - 1);
+            return Mathf.Clamp((int)Mathf.Floor((x - span.xMin) / span.width * columns), 0, columns - 1);
         }
 
         private float centerY(Focus item)
@@ -552,12 +552,12 @@ namespace SuperBoplBattle
         private Focus horizontal(int dx)
         {
             Rect from = bounds(current.rect);
-            int chapter = chapterOf(current);
+            int column = columnOf(current);
             Focus best = null;
             float bestValue = float.MaxValue;
             foreach (Focus item in items)
             {
-                if (item == current || !valid(item) || chapterOf(item) != chapter) continue;
+                if (item == current || !valid(item) || columnOf(item) != column) continue;
                 Rect to = bounds(item.rect);
                 float along = (to.center.x - from.center.x) * dx;
                 if (along < minAlong || along >= bestValue || overlap(from.yMin, from.yMax, to.yMin, to.yMax) <= 0) continue;
@@ -565,7 +565,7 @@ namespace SuperBoplBattle
                 bestValue = along;
             }
             if (best != null) return best;
-            for (int next = chapter + dx; next >= 0 && next < chapters; next += dx)
+            for (int next = column + dx; next >= 0 && next < columns; next += dx)
             {
                 Focus landed = enter(next, dx);
                 if (landed != null) return landed;
@@ -579,7 +579,7 @@ namespace SuperBoplBattle
         /// count as equal and are settled by the smaller vertical gap. Moving right, controls at x
         /// 100 (gap 10) and x 98 (gap 40) keep the first.
         /// </summary>
-        private Focus enterCard(int chapter, int dx)
+        private Focus enterCard(int column, int dx)
         {
             float limit = cardSpan * ((RectTransform)ring.parent).lossyScale.y;
             Focus best = null;
@@ -587,7 +587,7 @@ namespace SuperBoplBattle
             float bestBand = 0f;
             foreach (Focus item in items)
             {
-                if (!valid(item) || chapterOf(item) != chapter) continue;
+                if (!valid(item) || columnOf(item) != column) continue;
                 float band = Mathf.Abs(centerY(item) - rememberedY);
                 if (band > limit) continue;
                 float x = centerX(item);
@@ -606,11 +606,11 @@ namespace SuperBoplBattle
         /// it prefers the higher one, then at equal height the one nearer the edge just crossed.
         /// Returns null when the column has no usable control.
         /// </summary>
-        private Focus enter(int chapter, int dx)
+        private Focus enter(int column, int dx)
         {
             if (cards)
             {
-                Focus snapped = enterCard(chapter, dx);
+                Focus snapped = enterCard(column, dx);
                 if (snapped != null) return snapped;
             }
             Focus best = null;
@@ -619,7 +619,7 @@ namespace SuperBoplBattle
             float bestX = 0f;
             foreach (Focus item in items)
             {
-                if (!valid(item) || chapterOf(item) != chapter) continue;
+                if (!valid(item) || columnOf(item) != column) continue;
                 float y = centerY(item);
                 float x = centerX(item);
                 float band = Mathf.Abs(y - rememberedY);

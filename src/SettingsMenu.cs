@@ -713,7 +713,7 @@ public class SettingsMenu : MonoBehaviour {
 		page = index;
 		// The general page has three navigation columns, the first plus the two halves of the
 		// second; the others have two.
-		nav.chapters = index == 0 ? 3 : 2;
+		nav.columns = index == 0 ? 3 : 2;
 		// the match page is a grid, the others keep the flat two columns
 		nav.cards = index == 1;
 		// clicking a row selects it rather than trying to press its control
