@@ -218,7 +218,7 @@ namespace SuperBoplBattle
             string reason = entry.reason;
             if (entry.synced) return delegate () { return OnlineSync.following ? "Set by the lobby host" : reason; };
             if (entry.localOnly) return delegate () { return OnlineSync.online ? "Local games only" : reason; };
-            return reason == null ? null : (Func<string>)(delegate () { return reason; });
+            return reason == null ? null : delegate () { return reason; };
         }
 
         public void addButton(RectTransform rect, Action press)
@@ -581,7 +581,7 @@ namespace SuperBoplBattle
         /// </summary>
         private Focus enterCard(int column, int dx)
         {
-            float limit = cardSpan * ((RectTransform)ring.parent).lossyScale.y;
+            float limit = cardSpan * ring.parent.lossyScale.y;
             Focus best = null;
             float bestX = 0f;
             float bestBand = 0f;
