@@ -29,8 +29,8 @@ namespace SuperBoplBattle
         /// The table holds abilities weakly, so an entry disappears once its ability is collected,
         /// and nothing ever has to remove it.
         /// </summary>
-        static readonly System.Runtime.CompilerServices.ConditionalWeakTable<AbilityMonoBehaviour, Slot> slots =
-            new System.Runtime.CompilerServices.ConditionalWeakTable<AbilityMonoBehaviour, Slot>();
+        static readonly ConditionalWeakTable<AbilityMonoBehaviour, Slot> slots =
+            new ConditionalWeakTable<AbilityMonoBehaviour, Slot>();
 
         // The slot's or the lobby-wide factor, then the ability's own. A factor of 1 on both
         // leaves the value exactly as it was, so an untouched round is the base game.
