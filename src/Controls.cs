@@ -280,8 +280,8 @@ namespace SuperBoplBattle
             // exactly where the fill does, both ends.
             travel = UiKit.rect("Travel", trackArea);
             UiKit.stretch(travel, Vector2.zero, Vector2.one);
-            travel.offsetMin = new Vector2(17f, 0f);
-            travel.offsetMax = new Vector2(-17f, 0f);
+            travel.offsetMin = new Vector2(travelInset, 0f);
+            travel.offsetMax = new Vector2(-travelInset, 0f);
             return trackArea;
         }
 
