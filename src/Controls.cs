@@ -44,7 +44,7 @@ namespace SuperBoplBattle
         const float activeScale = 1.3f;
         const float boxHeight = 36f;
         const float boxGap = 10f;
-        const float boxPad = 12f;
+        const float valueMinFont = 12f;
         const float boxFont = 20f;
         const float captionFont = 18f;
         /// <summary>
@@ -359,7 +359,7 @@ namespace SuperBoplBattle
             text.rectTransform.pivot = new Vector2(0.5f, 1f);
             text.rectTransform.anchoredPosition = Vector2.zero;
             text.rectTransform.sizeDelta = new Vector2(0f, 32f);
-            UiKit.fit(text, boxPad, 22f);
+            UiKit.fit(text, valueMinFont, 22f);
             return text;
         }
 
@@ -379,7 +379,7 @@ namespace SuperBoplBattle
             // Each half stops 14 pixels from the centre, which leaves exactly the 28-pixel width
             // the dash takes.
             left.rectTransform.offsetMax = new Vector2(-14f, 0f);
-            UiKit.fit(left, boxPad, 22f);
+            UiKit.fit(left, valueMinFont, 22f);
             TextMeshProUGUI dash = UiKit.label(line, "-", 22f, UiKit.yellow, TextAlignmentOptions.Center);
             dash.rectTransform.anchorMin = dash.rectTransform.anchorMax = dash.rectTransform.pivot = new Vector2(0.5f, 0.5f);
             dash.rectTransform.anchoredPosition = Vector2.zero;
@@ -387,7 +387,7 @@ namespace SuperBoplBattle
             right = UiKit.label(line, "", 22f, UiKit.yellow, TextAlignmentOptions.MidlineLeft);
             UiKit.stretch(right.rectTransform, new Vector2(0.5f, 0f), Vector2.one);
             right.rectTransform.offsetMin = new Vector2(14f, 0f);
-            UiKit.fit(right, boxPad, 22f);
+            UiKit.fit(right, valueMinFont, 22f);
         }
 
         // A value box beside the lane, pinned to one side of the row: it is sized once to the
@@ -406,7 +406,7 @@ namespace SuperBoplBattle
             layout.anchoredPosition = Vector2.zero;
             layout.sizeDelta = new Vector2(width, boxHeight);
             text.margin = new Vector4(6f, 0f, 6f, 0f);
-            UiKit.fit(text, boxPad, boxFont);
+            UiKit.fit(text, valueMinFont, boxFont);
             return text;
         }
 
