@@ -200,7 +200,7 @@ namespace SuperBoplBattle
                 option.offsetMax = new Vector2(i == count - 1 ? 0f : -3f, 0f);
                 TextMeshProUGUI text = option.GetComponentInChildren<TextMeshProUGUI>();
                 text.margin = new Vector4(4f, 0f, 4f, 0f);
-                UiKit.fit(text, boxGap, captionFont);
+                UiKit.fit(text, 10f, captionFont);
                 options[i] = option.GetComponent<Button>();
                 entry.parts[i] = option;
             }
@@ -249,7 +249,7 @@ namespace SuperBoplBattle
             TextMeshProUGUI text = UiKit.label(pill.transform, "", 22f, UiKit.dark, TextAlignmentOptions.Center);
             UiKit.stretch(text.rectTransform, Vector2.zero, Vector2.one);
             text.margin = new Vector4(6f, 0f, 6f, 0f);
-            UiKit.fit(text, boxGap, 22f);
+            UiKit.fit(text, 10f, 22f);
             // Unlike the other widgets, this refresh rewrites the text every time and keeps no
             // cache.
             return () => text.text = entry.names[current()];
