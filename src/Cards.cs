@@ -174,7 +174,7 @@ public class Cards(PadNav nav, List<Action> refreshers, List<SettingsEntry> rang
 			}
 			// random mode's sentence shortens as card rows narrow, down to its floor,
 			// so a sentence the controls would otherwise wrap stays in its band.
-			UiKit.fit(info, right, 18);
+			UiKit.fit(info, 10, 18);
 			// the refresher sets the sentence only when it changes, so the text is not
 			// laid out again every refresh just to turn up the same string.
 			var shownText = "";
@@ -234,7 +234,7 @@ public class Cards(PadNav nav, List<Action> refreshers, List<SettingsEntry> rang
 				// The pill hugs its text plus 24 of room: text 120 wide gives a 144-wide pill,
 				// while any text past 198 wide is capped at 222.
 				subHolder.sizeDelta = new Vector2(
-					Mathf.Min(222, sub.GetPreferredValues(sub.text).x + titleMax), subHeight);
+					Mathf.Min(222, sub.GetPreferredValues(sub.text).x + 24), subHeight);
 			}
 		} else {
 			if (item.sub != null) {
@@ -444,7 +444,7 @@ public class Cards(PadNav nav, List<Action> refreshers, List<SettingsEntry> rang
 		UiKit.stretch(text.rectTransform);
 		// the pill's own margins inset the text off its rounded edges instead of the row.
 		text.margin = new Vector4(right, 0, right, 0);
-		UiKit.fit(text, right, 18);
+		UiKit.fit(text, 10, 18);
 		nav.add(rect, entry, null);
 		// greyed out for a sync client, like every other randomized control it switches.
 		hold(rect, entry);
