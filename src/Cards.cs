@@ -512,7 +512,7 @@ public class Cards(PadNav nav, List<Action> refreshers, List<SettingsEntry> rang
 		controls.anchorMin = controls.anchorMax = controls.pivot = new Vector2(0, .5f);
 		controls.anchoredPosition = Vector2.zero;
 		// The switch is a 96 by 44 box pinned to the row's left edge and centred vertically.
-		controls.sizeDelta = new Vector2(switchWidth, 44);
+		controls.sizeDelta = new Vector2(switchWidth, rowHeight);
 		// Controls.build returns the switch's own refresher, which joins the list with the rest.
 		refreshers.Add(Controls.build(controls, entry));
 		nav.add(row, entry, enabled);
