@@ -119,7 +119,7 @@ namespace SuperBoplBattle
 
         private void create(string name, Sprite sprite)
         {
-            var frame = UiKit.frame(page, name, Color.white, 3f, out var bg, size: 16, padding: 13);
+            var frame = UiKit.frame(page, name, Color.white, 3f, out var bg, outerRadius: 16, innerRadius: 13);
             frame.anchorMin = frame.anchorMax = frame.pivot = new Vector2(0, 1);
 
             var button = frame.gameObject.AddComponent<Button>();

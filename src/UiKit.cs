@@ -95,20 +95,20 @@ namespace SuperBoplBattle
         }
 
         /// <summary>
-        /// A rounded outline of radius size in the border colour (the returned rect's own Image,
-        /// which callers may recolour) with a fill of radius padding inset by border inside it.
+        /// A rounded outline of radius outerRadius in the border colour (the returned rect's own Image,
+        /// which callers may recolour) with a fill of radius innerRadius inset by border inside it.
         /// </summary>
-        public static RectTransform frame(Transform parent, string name, Color fill, float border, out Image inner, float size = 16, float padding = 13)
+        public static RectTransform frame(Transform parent, string name, Color fill, float border, out Image inner, float outerRadius = 16, float innerRadius = 13)
         {
             RectTransform outer = rect(name, parent);
             Image line = outer.gameObject.AddComponent<Image>();
             line.color = UiKit.border;
-            shape(line, Mathf.RoundToInt(size), 0);
+            shape(line, Mathf.RoundToInt(outerRadius), 0);
             RectTransform body = rect("Fill", outer);
             stretch(body);
             body.offsetMin = new Vector2(border, border);
             body.offsetMax = new Vector2(-border, -border);
-            inner = UiKit.fill(body, fill, Mathf.RoundToInt(padding));
+            inner = UiKit.fill(body, fill, Mathf.RoundToInt(innerRadius));
             return outer;
         }
 
