@@ -534,10 +534,10 @@ public class Cards(PadNav nav, List<Action> refreshers, List<SettingsEntry> rang
 	{
 		// With three entries each slot spans a third, inner edges inset 8 so neighbours sit 16
 		// apart while the outer edges stay flush; with no entries nothing is placed.
-		for (int slot = entries.Length, i = 0; i < slot; i++) {
-			RectTransform holder = Cards.holder(parent, "Slot", (float) i / slot, (i + 1f) / slot);
+		for (int count = entries.Length, i = 0; i < count; i++) {
+			RectTransform holder = Cards.holder(parent, "Slot", (float) i / count, (i + 1f) / count);
 			holder.offsetMin = new Vector2(i == 0 ? 0 : entryGap / 2, 0);
-			holder.offsetMax = new Vector2(i == slot - 1 ? 0 : -entryGap / 2, 0);
+			holder.offsetMax = new Vector2(i == count - 1 ? 0 : -entryGap / 2, 0);
 			control(holder, entries[i], key, title);
 		}
 	}
