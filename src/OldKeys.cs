@@ -98,7 +98,7 @@ namespace SuperBoplBattle {
             // Abilities.DashLengthRandom=true;Abilities.DashSpeedRandom=true.
             foreach (string[] pair in renamed) {
                 if (key == pair[0]) {
-                    System.Collections.Generic.List<string> items = new System.Collections.Generic.List<string>();
+                    List<string> items = new List<string>();
                     for (int i = 1; i < pair.Length; i++) {
                         items.Add(pair[i] + "=" + convert(key, value));
                     }

@@ -17,7 +17,7 @@ namespace SuperBoplBattle
     {
         public const string guid = "com.veldarel.superboplbattle";
         public const string pluginName = "SuperBoplBattle";
-        public static BepInEx.Logging.ManualLogSource log;
+        public static ManualLogSource log;
         public static BepInEx.Configuration.ConfigFile config;
         public const string version = "1.23.4";
 
