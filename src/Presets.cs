@@ -152,8 +152,8 @@ namespace SuperBoplBattle
             string parts = "";
             // R alone is enough to add both parts; building the result in this order keeps M
             // before A.
-            if (text.Contains("M") || randomizer) parts += partCodes[0];
-            if (withAbility || randomizer) parts += partCodes[1];
+            if (text.Contains("M") || randomizer) parts += partCodes[match];
+            if (withAbility || randomizer) parts += partCodes[abilities];
             return parts;
         }
         // Brings a saved text up to date: old part codes and old setting names.
