@@ -162,12 +162,12 @@ namespace SuperBoplBattle
             // Null or empty texts are left as they are; fields reads them as empty.
             if (string.IsNullOrEmpty(text)) return text;
             // At most three pieces, so any further '|' stays inside the pairs.
-            string[] fieldsOut = text.Split(new[] { field }, 3);
+            string[] pieces = text.Split(new[] { field }, 3);
             // A text with fewer than three pieces is returned unchanged, and fields later reads it
             // as empty.
-            if (fieldsOut.Length < 3) return text;
-            fieldsOut[1] = codes(fieldsOut[1]);
-            string[] pairs = fieldsOut[2].Split(pair);
+            if (pieces.Length < 3) return text;
+            pieces[1] = codes(pieces[1]);
+            string[] pairs = pieces[2].Split(pair);
             for (int index = 0; index < pairs.Length; ++index)
             {
                 // Only pairs with a non empty key before the first '=' are handed to
@@ -177,7 +177,7 @@ namespace SuperBoplBattle
                 if (split > 0) pairs[index] = OldKeys.presetItem(pairs[index].Substring(0, split), pairs[index].Substring(split + 1));
             }
             // Rebuilt from the same three fields, so the name and the order of the pairs are kept.
-            return fieldsOut[0] + field + fieldsOut[1] + field + String.Join(pair.ToString(), pairs);
+            return pieces[0] + field + pieces[1] + field + String.Join(pair.ToString(), pairs);
         }
         /// <summary>
         /// Built in means slots 0 to 4, the ones with a shipped default; negative and larger
@@ -302,14 +302,14 @@ namespace SuperBoplBattle
             if (used[abilities]) known[keyOf(BannedAbilities.stored)] = BannedAbilities.stored;
             // 3 is the value kept when the text has no usable abilitiesKey pair.
             if (used[match] && Settings.Get() != null) Settings.Get().NumberOfAbilities = 3;
-            foreach (string saving in saved[2].Split(pair))
+            foreach (string item in saved[2].Split(pair))
             {
                 // Splits at the first '=', so values such as the banned list may hold '='
                 // themselves. Pieces without '=' or with an empty key are skipped.
-                int split = saving.IndexOf(equal);
+                int split = item.IndexOf(equal);
                 if (split <= 0) continue;
-                string key = saving.Substring(0, split);
-                string value = saving.Substring(split + 1);
+                string key = item.Substring(0, split);
+                string value = item.Substring(split + 1);
                 // Checked before the entry lookup, because abilitiesKey names no config entry.
                 // Examples: 5 becomes 3, 0 becomes 1, and a value that is not a number leaves the
                 // 3 set above. Ignored when match is not used.
@@ -375,11 +375,11 @@ namespace SuperBoplBattle
             // Out of range slots read as empty, so name, contains and empty accept any number.
             if (slot < 0 || slot >= slots) return null;
             // At most three pieces, so a '|' inside the pairs stays in the last field.
-            string[] out2 = stored[slot].Value.Split(new[] { field }, 3);
+            string[] pieces = stored[slot].Value.Split(new[] { field }, 3);
             // Examples: "Mine|" splits into two pieces and "Mine||a=b" has no part codes, so both
             // read as empty; "Mine|MA|" is a valid preset with no pairs.
-            if (out2.Length < 3 || out2[1].Length == 0) return null;
-            return out2;
+            if (pieces.Length < 3 || pieces[1].Length == 0) return null;
+            return pieces;
         }
     }
 }
