@@ -127,7 +127,7 @@ namespace SuperBoplBattle
             UiKit.fill(divider, new Color(UiKit.border.r, UiKit.border.g, UiKit.border.b, 0.6f));
 
             // Slots read down the left column, then down the right.
-            for (int index = 0; index < 10; index++)
+            for (int index = 0; index < Presets.slots; index++)
             {
                 slotButton(area, index);
             }
@@ -463,7 +463,7 @@ namespace SuperBoplBattle
             value.textComponent = text;
             value.fontAsset = UiKit.font;
             value.pointSize = 22f;
-            value.characterLimit = 24;
+            value.characterLimit = Presets.nameLimit;
             // Single line, so a pasted break cannot split one preset into two saved records.
             value.lineType = TMP_InputField.LineType.SingleLine;
             value.richText = false;
