@@ -84,9 +84,9 @@ public static class Badges
         layout.childControlHeight = true;
         layout.childForceExpandWidth = false;
         layout.childForceExpandHeight = true;
-        var size_fitter = box.gameObject.AddComponent<ContentSizeFitter>();
-        size_fitter.horizontalFit = ContentSizeFitter.FitMode.PreferredSize;
-        size_fitter.verticalFit = ContentSizeFitter.FitMode.PreferredSize;
+        var fitter = box.gameObject.AddComponent<ContentSizeFitter>();
+        fitter.horizontalFit = ContentSizeFitter.FitMode.PreferredSize;
+        fitter.verticalFit = ContentSizeFitter.FitMode.PreferredSize;
         component.row = box;
         string remaining = text;
         // "Press {A} to jump" becomes the label "Press", an A badge, and the label "to jump". An
