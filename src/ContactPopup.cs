@@ -44,9 +44,9 @@ public class ContactPopup
         panel.anchorMin = panel.anchorMax = panel.pivot = new Vector2(0.5f, 0f);
         panel.anchoredPosition = new Vector2(0f, 72f);
         panel.sizeDelta = new Vector2(width, height);
-        RectTransform c = panelImage.rectTransform;
+        RectTransform area = panelImage.rectTransform;
 
-        place(UiKit.label(c, "Contact me!", 32f, UiKit.yellow, TextAlignmentOptions.Center).rectTransform,
+        place(UiKit.label(area, "Contact me!", 32f, UiKit.yellow, TextAlignmentOptions.Center).rectTransform,
             0f, width, 12f, 44f);
 
         for (int i = 0; i < links.Length; i++)
@@ -54,7 +54,7 @@ public class ContactPopup
             // The per-iteration local gives each lambda its own address instead of the shared loop
             // index.
             string url = "https://" + links[i];
-            RectTransform row = UiKit.button(c, links[i], links[i], 26f, () => Application.OpenURL(url));
+            RectTransform row = UiKit.button(area, links[i], links[i], 26f, () => Application.OpenURL(url));
             // Row tops fall at 72 and 138, so the second row ends at 190, inside the 250-high
             // panel.
             place(row, side, width - side * 2f, 72f + i * (rowHeight + 14f), rowHeight);
