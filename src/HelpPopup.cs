@@ -240,8 +240,8 @@ namespace SuperBoplBattle {
             CardFrame home = zone.GetComponentInParent<CardFrame>();
             // The row is the nearest CardFrame above the option, or the option itself when there
             // is none.
-            RectTransform rowOf = home != null ? (RectTransform) home.transform : zone;
-            extent(rowOf, out Vector2 rowLow, out Vector2 rowHigh);
+            RectTransform row = home != null ? (RectTransform) home.transform : zone;
+            extent(row, out Vector2 rowLow, out Vector2 rowHigh);
             extent(zone, out Vector2 lowLeft, out Vector2 highRight);
             Rect bounds = root.rect;
             Vector2 half = new Vector2(boxWidth * 0.5f, height * 0.5f);
