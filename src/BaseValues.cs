@@ -51,23 +51,23 @@ public static class BaseValues
         {
             return cached;
         }
-        double base_value = read(value);
+        double baseValue = read(value);
         // Prefabs may not be loaded yet; a missing value is cached only once they are.
-        if (base_value > 0 || AbilitySettings.prefabOf("Dash") != null)
+        if (baseValue > 0 || AbilitySettings.prefabOf("Dash") != null)
         {
             // The presence of the "Dash" prefab is used as the sign that prefabs are loaded.
             // Before then, a failed read is retried on the next call.
-            found[value] = base_value;
+            found[value] = baseValue;
         }
-        return base_value;
+        return baseValue;
     }
 
     // Base × multiplier when the game's value is known, as seconds and a count where the matching
     // line uses them, else the bare multiplier.
     public static string text(AbilityProperty value, double multiplier)
     {
-        double after = of(value);
-        if (after <= 0)
+        double baseValue = of(value);
+        if (baseValue <= 0)
         {
             // Unknown base: 1.2345 is rounded to 1.23 before formatting and gets an "x" suffix.
             return Numbers.text(System.Math.Round(multiplier, 2), 1) + "x";
@@ -75,9 +75,9 @@ public static class BaseValues
         if (value == AbilityProperty.SmokeClouds)
         {
             // At least one cloud, even when the product rounds down to zero.
-            return System.Math.Max(1, Numbers.whole(after * multiplier)).ToString();
+            return System.Math.Max(1, Numbers.whole(baseValue * multiplier)).ToString();
         }
-        return Numbers.text(rounded(after * multiplier), 1) +
+        return Numbers.text(rounded(baseValue * multiplier), 1) +
             (System.Array.IndexOf(seconds, value) >= 0 ? "s" : "");
     }
 
