@@ -70,15 +70,15 @@ public static class BaseValues
         if (baseValue <= 0)
         {
             // Unknown base: 1.2345 is rounded to 1.23 before formatting and gets an "x" suffix.
-            return Numbers.text(System.Math.Round(multiplier, 2), 1) + "x";
+            return Numbers.text(Math.Round(multiplier, 2), 1) + "x";
         }
         if (value == AbilityProperty.SmokeClouds)
         {
             // At least one cloud, even when the product rounds down to zero.
-            return System.Math.Max(1, Numbers.whole(baseValue * multiplier)).ToString();
+            return Math.Max(1, Numbers.whole(baseValue * multiplier)).ToString();
         }
         return Numbers.text(rounded(baseValue * multiplier), 1) +
-            (System.Array.IndexOf(seconds, value) >= 0 ? "s" : "");
+            (Array.IndexOf(seconds, value) >= 0 ? "s" : "");
     }
 
     // Three significant figures, which hides the noise of products like 0.39000000000000007.
@@ -92,8 +92,8 @@ public static class BaseValues
         // 0.39. For 123.456 the floor is 2, giving 0 decimals and 123. Large values never get
         // negative digits. The cap of 15 keeps the count within what Math.Round accepts for tiny
         // values.
-        int digits = System.Math.Max(0, 2 - (int)System.Math.Floor(System.Math.Log10(value)));
-        return System.Math.Round(value, System.Math.Min(digits, 15));
+        int digits = Math.Max(0, 2 - (int)Math.Floor(Math.Log10(value)));
+        return Math.Round(value, Math.Min(digits, 15));
     }
 
     private static double read(AbilityProperty value)
@@ -176,7 +176,7 @@ public static class BaseValues
                 }
                 Vec2 e = (Vec2)extents;
                 // Twice the larger extent component, so extents of (0.5, 1.5) give 3.
-                return 2.0 * System.Math.Max((float)e.x, (float)e.y);
+                return 2.0 * Math.Max((float)e.x, (float)e.y);
         }
         return -1;
     }
@@ -284,7 +284,7 @@ public static class BaseValues
         double result = 0;
         foreach (var key in keys)
         {
-            result = System.Math.Max(result, (float)key.value);
+            result = Math.Max(result, (float)key.value);
         }
         return result;
     }
