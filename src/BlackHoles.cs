@@ -79,7 +79,7 @@ public static class BlackHoles
                 int uses = Round.holeUses;
                 // 0 uses means unlimited, so the ability is made castable again after every cast.
                 // Any value of 1 or less leaves the game's own handling alone.
-                if (uses == 0)
+                if (uses == Round.unlimited)
                 {
                     ___ability.isCastable = true;
                     return;
