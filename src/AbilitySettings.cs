@@ -221,7 +221,7 @@ namespace SuperBoplBattle {
             holeUses = bind(config, "BlackHoleUseCount", 1, new AtLeast<int>(0), "Black hole casts per round. 0 is unlimited.");
             holeUsesRandom = bind(config, "BlackHoleUseCountRandom", false, null, "Rolls the black hole uses every round, the same for all players.");
             holeUsesMin = bind(config, "BlackHoleUseCountMin", 1, new AtLeast<int>(0), "Lowest rolled black hole uses. 0 is unlimited.");
-            holeUsesMax = bind(config, "BlackHoleUseCountMax", 0, new AtLeast<int>(0), "Highest rolled black hole uses. 0 is unlimited.");
+            holeUsesMax = bind(config, "BlackHoleUseCountMax", Round.unlimited, new AtLeast<int>(0), "Highest rolled black hole uses. 0 is unlimited.");
             // No range is attached, so negative sizes are accepted, and the description calls them
             // white holes.
             holeScale = bind(config, "BlackHoleScale", 0, null, "Initial black hole size in growth ray steps. 0 is the smallest black hole, -1 the smallest white hole.");
