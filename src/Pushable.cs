@@ -120,28 +120,27 @@ namespace SuperBoplBattle
                     continue;
                 }
                 // Black holes are pushed only by one-off pushes, never per frame.
-                bool lapped = hole != null && everyFrame;
-                if (lapped)
+                if (hole != null && everyFrame)
                 {
                     continue;
                 }
                 // A circle's radius extends the reach, so an object whose edge is inside it still
                 // counts.
-                BoplFixedMath.Fix pull = reach + (circle != null ? circle.radius : BoplFixedMath.Fix.Zero);
+                BoplFixedMath.Fix range = reach + (circle != null ? circle.radius : BoplFixedMath.Fix.Zero);
                 Vec2 target = body.position;
                 Vec2 difference = target - center;
                 // Compares squares, so no square root is taken.
-                if (Vec2.SqrMagnitude(difference) > pull * pull)
+                if (Vec2.SqrMagnitude(difference) > range * range)
                 {
                     continue;
                 }
 
                 // The push falls with squared distance over 10, floored at 3: at distance 2 it is
                 // 245 / 3, at distance 10 it is 245 / 10, then divided by the weight.
-                BoplFixedMath.Fix divisor = baseline
+                BoplFixedMath.Fix magnitude = baseline
                     / BoplFixedMath.Fix.Max(Vec2.SqrMagnitude(difference) / (BoplFixedMath.Fix)10, (BoplFixedMath.Fix)3L)
                     / (BoplFixedMath.Fix)(hole != null ? holeWeight : markerWeight);
-                Vec2 impulse = Vec2.NormalizedSafe(difference) * divisor;
+                Vec2 impulse = Vec2.NormalizedSafe(difference) * magnitude;
 
                 if (hole != null)
                 {
