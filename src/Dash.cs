@@ -293,7 +293,7 @@ namespace SuperBoplBattle {
             return true;
         }
         // a copy carries the duplicated flag on its transform
-        public static bool copy(Component item) { var copy = item.GetComponent<FixTransform>(); return copy != null && copy.IsDuplicated; }
+        public static bool copy(Component item) { var transform = item.GetComponent<FixTransform>(); return transform != null && transform.IsDuplicated; }
     }
 
     // hand grenade: scales the fuse once, on the first update of a timed grenade that is not a copy
