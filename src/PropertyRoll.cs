@@ -75,7 +75,7 @@ namespace SuperBoplBattle {
             if (SpikeCast.owner < 0) return;
             double mult = Round.property(AbilityProperty.SpikeSize);
             // The label is attributed to the caster recorded by SpikeCast.
-            if (Round.labelled(AbilityProperty.SpikeSize)) ValueLabels.show(SpikeCast.owner, AbilityProperty.SpikeSize, new[] { mult });
+            if (Round.labelled(AbilityProperty.SpikeSize)) ValueLabels.show(SpikeCast.owner, AbilityProperty.SpikeSize, mult);
             scale = AbilityProperties.times(scale, mult);
         }
     }
