@@ -51,34 +51,34 @@ public static class BaseValues
         {
             return cached;
         }
-        double base_value = read(value);
+        double baseValue = read(value);
         // Prefabs may not be loaded yet; a missing value is cached only once they are.
-        if (base_value > 0 || AbilitySettings.prefabOf("Dash") != null)
+        if (baseValue > 0 || AbilitySettings.prefabOf("Dash") != null)
         {
             // The presence of the "Dash" prefab is used as the sign that prefabs are loaded.
             // Before then, a failed read is retried on the next call.
-            found[value] = base_value;
+            found[value] = baseValue;
         }
-        return base_value;
+        return baseValue;
     }
 
     // Base × multiplier when the game's value is known, as seconds and a count where the matching
     // line uses them, else the bare multiplier.
     public static string text(AbilityProperty value, double multiplier)
     {
-        double after = of(value);
-        if (after <= 0)
+        double baseValue = of(value);
+        if (baseValue <= 0)
         {
             // Unknown base: 1.2345 is rounded to 1.23 before formatting and gets an "x" suffix.
-            return Numbers.text(System.Math.Round(multiplier, 2), 1) + "x";
+            return Numbers.text(Math.Round(multiplier, 2), 1) + "x";
         }
         if (value == AbilityProperty.SmokeClouds)
         {
             // At least one cloud, even when the product rounds down to zero.
-            return System.Math.Max(1, Numbers.whole(after * multiplier)).ToString();
+            return Math.Max(1, Numbers.whole(baseValue * multiplier)).ToString();
         }
-        return Numbers.text(rounded(after * multiplier), 1) +
-            (System.Array.IndexOf(seconds, value) >= 0 ? "s" : "");
+        return Numbers.text(rounded(baseValue * multiplier), 1) +
+            (Array.IndexOf(seconds, value) >= 0 ? "s" : "");
     }
 
     // Three significant figures, which hides the noise of products like 0.39000000000000007.
@@ -92,8 +92,8 @@ public static class BaseValues
         // 0.39. For 123.456 the floor is 2, giving 0 decimals and 123. Large values never get
         // negative digits. The cap of 15 keeps the count within what Math.Round accepts for tiny
         // values.
-        int digits = System.Math.Max(0, 2 - (int)System.Math.Floor(System.Math.Log10(value)));
-        return System.Math.Round(value, System.Math.Min(digits, 15));
+        int digits = Math.Max(0, 2 - (int)Math.Floor(Math.Log10(value)));
+        return Math.Round(value, Math.Min(digits, 15));
     }
 
     private static double read(AbilityProperty value)
@@ -176,7 +176,7 @@ public static class BaseValues
                 }
                 Vec2 e = (Vec2)extents;
                 // Twice the larger extent component, so extents of (0.5, 1.5) give 3.
-                return 2.0 * System.Math.Max((float)e.x, (float)e.y);
+                return 2.0 * Math.Max((float)e.x, (float)e.y);
         }
         return -1;
     }
@@ -284,7 +284,7 @@ public static class BaseValues
         double result = 0;
         foreach (var key in keys)
         {
-            result = System.Math.Max(result, (float)key.value);
+            result = Math.Max(result, (float)key.value);
         }
         return result;
     }
