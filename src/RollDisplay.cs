@@ -37,7 +37,7 @@ namespace SuperBoplBattle
             // still up.
             if (!Rando.display.Value || !___gameInProgress || Round.current != __instance)
             {
-                if (root != null) UnityEngine.Object.Destroy(root);
+                if (root != null) Object.Destroy(root);
                 root = null;
                 return;
             }
@@ -56,7 +56,7 @@ namespace SuperBoplBattle
             float elapsed = Time.unscaledTime - startTime;
             if (elapsed >= holdSeconds + fadeSeconds)
             {
-                UnityEngine.Object.Destroy(root);
+                Object.Destroy(root);
                 root = null;
                 return;
             }
