@@ -12,10 +12,10 @@ namespace SuperBoplBattle {
         private static void prefix(PlayerPhysics __instance, out Fix __state) {
             __state = __instance.jumpStrength;
             // Jump height grows with the square of the strength, so the strength is scaled by the square root of the height multiplier.
-            double scaled = Round.jumpMultiplier;
+            double multiplier = Round.jumpMultiplier;
             // At exactly 1 the strength is left untouched, so no rounding is added.
-            if (scaled != 1) {
-                __instance.jumpStrength = __state * (Fix) System.Math.Sqrt(scaled);
+            if (multiplier != 1) {
+                __instance.jumpStrength = __state * (Fix) System.Math.Sqrt(multiplier);
             }
         }
 
