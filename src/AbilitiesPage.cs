@@ -107,7 +107,7 @@ public class AbilitiesPage
         headerName.rectTransform.offsetMin = new Vector2(106, 0);
         // Leaves 250 units free at the right, clear of the 220-wide Banned toggle placed 16 in
         // from the edge.
-        headerName.rectTransform.offsetMax = new Vector2(-125 * 2, 0);
+        headerName.rectTransform.offsetMax = new Vector2(-250, 0);
         UiKit.fit(headerName, 16, 34);
         RectTransform banned = UiKit.rect("Banned", header);
         banned.anchorMin = banned.anchorMax = banned.pivot = new Vector2(1, 0.5f);
@@ -369,7 +369,7 @@ public class AbilitiesPage
         // shows. Both stay hidden while a caption is shown.
         bool hintNeeded = bans && !OnlineSync.following;
         // SetActive is called only when the state actually changes, not on every frame.
-        if (hintRow.activeSelf != (text == null & hintNeeded)) hintRow.SetActive(text == null & hintNeeded);
+        if (hintRow.activeSelf != (text == null && hintNeeded)) hintRow.SetActive(text == null && hintNeeded);
         if (selectRow.activeSelf != (text == null && !hintNeeded)) selectRow.SetActive(text == null && !hintNeeded);
         if (caption.gameObject.activeSelf != (text != null)) caption.gameObject.SetActive(text != null);
         // When the caption is hidden its old text is kept, and shownCaption stops it from being
