@@ -78,7 +78,7 @@ public class AbilitiesPage
         grid.offsetMax = new Vector2(-cardGap, 0);
         caption = UiKit.label(grid, "", 26, Color.white, TextAlignmentOptions.BottomLeft);
         bottom(caption.rectTransform);
-        UiKit.fit(caption, cardGap, 26);
+        UiKit.fit(caption, 12, 26);
         hintRow = hintLine(grid, hint);
         selectRow = hintLine(grid, selectHint);
         notice = UiKit.label(grid, "The ability list is not available yet.", 30, Color.white, TextAlignmentOptions.Center);
