@@ -50,8 +50,8 @@ public static class AbilityGridUpdatePatch
     /// <summary>
     /// Keyed weakly by grid, so the cache does not keep a destroyed grid alive.
     /// </summary>
-    static readonly System.Runtime.CompilerServices.ConditionalWeakTable<AbilityGrid, ClickHandler[]> handlers =
-        new System.Runtime.CompilerServices.ConditionalWeakTable<AbilityGrid, ClickHandler[]>();
+    static readonly ConditionalWeakTable<AbilityGrid, ClickHandler[]> handlers =
+        new ConditionalWeakTable<AbilityGrid, ClickHandler[]>();
 
     [HarmonyPostfix]
     static void postfix(AbilityGrid __instance, AbilityGridEntry[] ___grid)
