@@ -33,11 +33,11 @@ public static class AbilityGridEntryPatch
         handler.grid = grid;
         handler.index = index;
         Image border = Traverse.Create(__instance).Field<Image>("borderRenderer").Value;
-        Image highlight = Traverse.Create(__instance).Field<Image>("lockRenderer").Value;
+        Image lockImage = Traverse.Create(__instance).Field<Image>("lockRenderer").Value;
         System.Collections.Generic.List<Image> children = new System.Collections.Generic.List<Image>();
         // Passing true also collects inactive children.
         foreach (Image image in __instance.GetComponentsInChildren<Image>(true))
-            if (image != border && image != highlight) children.Add(image);
+            if (image != border && image != lockImage) children.Add(image);
         handler.fadeImages = children.ToArray();
         // The defaults are stored in the same order as fadeImages, so index i restores image i.
         handler.fadeDefaults = children.ConvertAll(image => image.color).ToArray();
@@ -59,8 +59,8 @@ public static class AbilityGridUpdatePatch
         bool banning = Features.bans.Value;
         // Only grids that have a stored layout are switched, and only when the recorded bans flag
         // differs from the switch.
-        if (AbilityGridButtonsPatch.layouts.TryGetValue(__instance, out BanLayout row) && row.bans != banning)
-            AbilityGridButtonsPatch.apply(__instance, ___grid, row, banning);
+        if (AbilityGridButtonsPatch.layouts.TryGetValue(__instance, out BanLayout layout) && layout.bans != banning)
+            AbilityGridButtonsPatch.apply(__instance, ___grid, layout, banning);
         Color border = __instance.borderImage.color;
         ClickHandler[] handlers = handlersOf(__instance, ___grid);
         // Starts at 1 to skip the off switch; entry i matches icon sprite i + 1.
