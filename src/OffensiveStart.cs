@@ -66,9 +66,9 @@ namespace SuperBoplBattle {
             // call hands it out without moving the cursor, returning that index's shared sprite
             // under mirror and null otherwise.
             if (extraIndex >= 0) {
-                int g = extraIndex;
+                int index = extraIndex;
                 extraIndex = -1;
-                return mirror && g < shared.Length ? shared[g] : null;
+                return mirror && index < shared.Length ? shared[index] : null;
             }
             if (cursor >= slots.Count) {
                 return null;
@@ -119,22 +119,22 @@ namespace SuperBoplBattle {
 
             // The first random-ability component found supplies the icon lists that the shared
             // rolls draw from.
-            RandomAbility letters = null;
+            RandomAbility source = null;
             List<Player> players = PlayerHandler.Get().PlayerList();
             for (int p = 0; p < players.Count; p++) {
                 List<GameObject> abilities = players[p].Abilities;
-                // tossable ends as the index of the player's last random entry. For [fixed,
+                // lastRandom ends as the index of the player's last random entry. For [fixed,
                 // random, random] it is 2, allRandom is false, and the slots recorded are (index
                 // 1, last false) and (index 2, last true).
-                int tossable = -1;
+                int lastRandom = -1;
                 bool existing = false;
                 bool allRandom = true;
                 for (int i = 0; i < abilities.Count; i++) {
-                    RandomAbility letter = abilities[i].GetComponent<RandomAbility>();
-                    if (letter != null) {
-                        tossable = i;
-                        if (letters == null) {
-                            letters = letter;
+                    RandomAbility random = abilities[i].GetComponent<RandomAbility>();
+                    if (random != null) {
+                        lastRandom = i;
+                        if (source == null) {
+                            source = random;
                         }
                     } else {
                         allRandom = false;
@@ -147,15 +147,15 @@ namespace SuperBoplBattle {
                 offensive.Add(false);
                 for (int i = 0; i < abilities.Count; i++) {
                     if (abilities[i].GetComponent<RandomAbility>() != null) {
-                        slots.Add(new Slot { player = p, index = i, last = i == tossable, allRandom = allRandom });
+                        slots.Add(new Slot { player = p, index = i, last = i == lastRandom, allRandom = allRandom });
                     }
                 }
             }
 
-            // letters is null only when no player has a random entry, and then there are no slots
+            // source is null only when no player has a random entry, and then there are no slots
             // to fill.
-            if (mirror && letters != null) {
-                rollShared(letters.abilityIcons, letters.abilityIcons_demo);
+            if (mirror && source != null) {
+                rollShared(source.abilityIcons, source.abilityIcons_demo);
             }
         }
 
