@@ -78,7 +78,7 @@ namespace SuperBoplBattle
 			if (!Round.modded || Settings.Get() == null) { return; }
 			// This reads the patched getter, so the round's count wins; it is clamped to 1 through
 			// 3.
-			var target = UnityEngine.Mathf.Clamp(Settings.Get().NumberOfAbilities, 1, 3);
+			var target = Mathf.Clamp(Settings.Get().NumberOfAbilities, 1, 3);
 			var list = __instance.PlayerPrefab.abilityIcons;
 			var donor = JoinRandomizer.indexIn(list);
 			__state = new System.Collections.Generic.List<Saved>();
@@ -105,7 +105,7 @@ namespace SuperBoplBattle
 				// or below target are never recorded.
 				var saved = new Saved { player = player, abilities = player.Abilities, icons = player.AbilityIcons };
 				player.Abilities = saved.abilities.GetRange(0, target);
-				saved.trimmed = saved.icons.GetRange(0, UnityEngine.Mathf.Min(target, saved.icons.Count));
+				saved.trimmed = saved.icons.GetRange(0, Mathf.Min(target, saved.icons.Count));
 				player.AbilityIcons = saved.trimmed;
 				__state.Add(saved);
 			}
