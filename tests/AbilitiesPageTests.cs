@@ -1,5 +1,5 @@
 /*
- * S14, the Abilities page of the settings overlay: the tile grid built from the ability icon list,
+ * The Abilities page of the settings overlay: the tile grid built from the ability icon list,
  * selecting (header and that ability's cards, or the modded notice), banning by right click, pad X, the header's Banned
  * switch and Ban all / Unban all, the cards' values (seconds, real values, uses) and switches, the
  * unique properties switch, AbilityBans off, and the notice while there is no icon list.

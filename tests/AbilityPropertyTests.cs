@@ -1,5 +1,5 @@
 /*
- * G17, the per-ability property multipliers (AbilitySettings entries in tenths, applied by the
+ * The per-ability property multipliers (AbilitySettings entries in tenths, applied by the
  * patches in Dash.cs, GustPower.cs and PropertyRoll.cs): one fact per ability, each starting the
  * plug-in with the ability's entries in its config file, running a local round of four and using
  * the ability through SlimeController.EnterAbility (a pickup into the third slot for abilities the

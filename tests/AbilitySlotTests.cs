@@ -1,11 +1,11 @@
 /*
- * G1 ability slots (AbilitySlots, SlotInputPatch, PickupSlotPatch): with fewer than three
+ * Ability slots (AbilitySlots, SlotInputPatch, PickupSlotPatch): with fewer than three
  * abilities every spare button fires the last slot and the button used is recorded, that slot's
  * badge moves to the third place, and pickups replace the last usable slot or give an abilityless
- * clone its first ability. G2 ability amount per round (RandomAmountGetter, RandomAmountSpawn): a
+ * clone its first ability. Ability amount per round (RandomAmountGetter, RandomAmountSpawn): a
  * rolled amount answers the NumberOfAbilities getter until the round ends, short loadouts are padded
  * with random and long ones trimmed for the spawn and then restored, keeping the icons rolled.
- * G8 hide abilities (HideAbilities): hidden slots show the random icon until hiding ends.
+ * Hide abilities (HideAbilities): hidden slots show the random icon until hiding ends.
  * Loadout, shared with RandomAbilityTests, gives every player a loadout and spawns the next round.
  */
 using System.Collections.Generic;

@@ -1,10 +1,10 @@
 /*
- * Character select and the round's ability menu: C4 player memory (saved per device at match
- * start, applied when the device joins, colour clashes, Auto random and the switch), C5 bans in the
+ * Character select and the round's ability menu: player memory (saved per device at match
+ * start, applied when the device joins, colour clashes, Auto random and the switch), bans in the
  * game's ability grid (right click, the off switch entry, Ban all / Unban all, red and faded
  * entries, left click, the layout following AbilityBans, random rolls and bubbles skipping bans),
- * C6 the join randomizer, C7 the ability amount in character select (random for newly shown
- * slots, slot placement) and C8 prevent ability swap.
+ * the join randomizer, the ability amount in character select (random for newly shown
+ * slots, slot placement) and prevent ability swap.
  */
 using System.IO;
 using System.Linq;

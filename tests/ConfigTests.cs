@@ -1,5 +1,5 @@
 /*
- * C1, config and migration: Plugin.Awake over an old config file moves old keys (OldKeys) to the
+ * Config and migration: Plugin.Awake over an old config file moves old keys (OldKeys) to the
  * keys that replaced them, turns an old unlimited 6 into 0, brings saved preset texts up to date
  * (codes and keys, earlier shipped texts back to today's default) and clamps values to their ranges.
  */

@@ -1,5 +1,5 @@
 /*
- * S10 help popups: with the Help switch on, a row held under the mouse for the dwell time, or
+ * Help popups: with the Help switch on, a row held under the mouse for the dwell time, or
  * focused with the pad at once, shows a popup with the row's title, the body from Help, the
  * reason line while the row is disabled and the picture help/<name>, fading in; with Help off
  * nothing shows.

@@ -1,6 +1,6 @@
 /*
- * Movement in a local round: G9 keyboard 8-direction aim (KeyboardAim), G10 air jumps (AirJumps),
- * G11 jump height (JumpHeight) and G12 player scale at spawn (PlayerScale). The keyboard player is
+ * Movement in a local round: keyboard 8-direction aim (KeyboardAim), air jumps (AirJumps),
+ * jump height (JumpHeight) and player scale at spawn (PlayerScale). The keyboard player is
  * player 1 (arrows, space, mouse buttons); player 2 is on a pad.
  */
 using System.Linq;

@@ -1,5 +1,5 @@
 /*
- * C3, online sync through OnlineSync.tick as the menu host runs it each frame: the lobby host
+ * Online sync through OnlineSync.tick as the menu host runs it each frame: the lobby host
  * publishes its non-default synced settings as chunks with a "1.23.4|chunks|hash" header, sets its
  * member marker and pushes its ability count; a member applies a complete body (missing or refused
  * entries to default), reloads bans, ignores incomplete or mismatched bodies and gets its own

@@ -1,8 +1,8 @@
 /*
- * The settings overlay as SettingsMenu drives it: S2 build and corner button (also issue 4: the
- * overlay builds in a menu scene), S3 open and close (issue 4: Tab opens it), S4 page switching
- * (issue 4: the page buttons switch pages), S5 pausing a local round, S6 saving on close and quit,
- * S7 the game's settings button, S20 label shift, S21 score-screen freeze, and issue 4's repeat
+ * The settings overlay as SettingsMenu drives it: build and corner button (the overlay
+ * builds in a menu scene), open and close (Tab opens it), page switching (the page buttons
+ * switch pages), pausing a local round, saving on close and quit, the game's settings button,
+ * label shift, score-screen freeze, and the repeat
  * button (UiKit.repeatButton on a track's arrow).
  */
 using System;

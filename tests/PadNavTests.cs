@@ -1,5 +1,5 @@
 /*
- * S17 pad navigation on the open panel: the d-pad moves the focus ring within a column and then
+ * Pad navigation on the open panel: the d-pad moves the focus ring within a column and then
  * into the next, skipping disabled rows; A presses switches, options and stepper arrows; held A
  * with left or right adjusts bars, tracks and ranges (right first picks a range's high knob, and
  * the moved knob stays active when it passes the other); X bans the focused ability tile; a popup

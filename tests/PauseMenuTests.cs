@@ -1,5 +1,5 @@
 /*
- * R7, the pause menu (PauseMenu) of local games with Overwrite pause menu on: the game's pause
+ * The pause menu (PauseMenu) of local games with Overwrite pause menu on: the game's pause
  * press during a match opens it and pauses the round; every listed player confirms leaving (a
  * leave held when it opened counts only once let go) and the match is left once all have; start
  * resumes and hands the players' input back once nothing is held; on the score screen a leave

@@ -1,8 +1,8 @@
 /*
- * C2, Persist as SettingsMenu's frame drives it (issue 3): a setter's change reaches the config
+ * Persist as SettingsMenu's frame drives it: a setter's change reaches the config
  * file on the next tick, but not while the left mouse button is held with the panel open; a ban
  * made in the game's ability grid, which does not mark the config dirty, reaches the file by the
- * next write, here the one on quit. Writing at once on close and quit is covered with S6 in
+ * next write, here the one on quit. Writing at once on close and quit is covered in
  * OverlayTests.
  */
 using System.IO;

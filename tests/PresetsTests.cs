@@ -1,7 +1,7 @@
 /*
- * The overlay's popups: S18 presets (the Presets button, ten slots with five built in, select,
+ * The overlay's popups: presets (the Presets button, ten slots with five built in, select,
  * name, Save asking "Overwrite?" over a used slot, Load resetting then applying the included
- * parts, Delete / Reset asking first, the include switches, the [Presets] config section) and S19
+ * parts, Delete / Reset asking first, the include switches, the [Presets] config section) and
  * the contact popup (the credit label, one button per link opening its URL).
  */
 using System.IO;

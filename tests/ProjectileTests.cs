@@ -1,5 +1,5 @@
 /*
- * Shots in a local round: G15 projectile scale and G16 projectile speed (Projectiles.cs: collider
+ * Shots in a local round: projectile scale and projectile speed (Projectiles.cs: collider
  * sizes, the rocket's spawn, missile and body speeds, grenade impulses, fireballs, boulder throws,
  * duplicates and orbs left alone). Player 3's last slot is the Missile (SparkShot); other
  * abilities are copies of their prefabs, fired through their own methods as the game does.

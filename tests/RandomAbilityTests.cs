@@ -1,10 +1,10 @@
 /*
- * G3 random ability picker (RandomAbilityPatch, RandomAbilityBubblePatch, AbilityRoll): random slots
+ * Random ability picker (RandomAbilityPatch, RandomAbilityBubblePatch, AbilityRoll): random slots
  * skip banned abilities while bans are on, roll from the demo list without the DLC and the full list
  * with it, never roll the first two entries, and bubbles never offer the excluded ability.
- * G4 guarantee offensive weapon and G5 random mirroring (OffensiveStart, Mirror): an uncovered
+ * Guarantee offensive weapon and random mirroring (OffensiveStart, Mirror): an uncovered
  * player's random slots include an offensive ability, mirrored players get the same ability per
- * slot, also after use. G6 natural ability spawning off (NaturalSpawns). G7 reroll after use
+ * slot, also after use. Natural ability spawning off (NaturalSpawns). Reroll after use
  * (Reroll): a used ability turns into another one on cooldown, lasting ones after a live exit,
  * tesla coil after two uses, a teleport on its second press, invisibility once it has fired.
  */

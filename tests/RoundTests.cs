@@ -1,6 +1,6 @@
 /*
- * R1, round start and end: SpawnPlayers rolls the round once, ahead of the other spawn patches,
- * and WinGame / DeclareGameUndecided end it. R2, the roll display panel. R5, fair draw. R8, pending
+ * Round start and end: SpawnPlayers rolls the round once, ahead of the other spawn patches,
+ * and WinGame / DeclareGameUndecided end it. The roll display panel, fair draw, pending
  * settings. Then the rules the rounds rest on: Round's rolls (log-uniform multipliers, whole-number
  * ranges, unlimited uses, chances of 0 and 100, non-modded online rounds), RollColors and
  * AbilityProperties.

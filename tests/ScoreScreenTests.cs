@@ -1,5 +1,5 @@
 /*
- * R6, the score screen's input (ScoreInput): a leave press held over from the round counts only
+ * The score screen's input (ScoreInput): a leave press held over from the round counts only
  * once it has been let go (and at once with FixHeldLeaveButton off), the press that closes the
  * settings overlay does nothing else, auto continue presses start once every local player is done
  * (online, once every connection is ready or won), and with Overwrite pause menu a leave press opens

@@ -1,11 +1,11 @@
 /*
- * The settings pages' rows and cards, driven by clicks and drags on the built canvas: S8 vanilla
- * rows (the game's Settings, SFX re-initialised and a sound played), S9 the 12 mod switches (their
- * config entries; local-only rows dim online, synced rows lock while following a host), S11 match
+ * The settings pages' rows and cards, driven by clicks and drags on the built canvas: vanilla
+ * rows (the game's Settings, SFX re-initialised and a sound played), the 12 mod switches (their
+ * config entries; local-only rows dim online, synced rows lock while following a host), match
  * cards (fixed control, Random die, random ranges, sub pill, info line, the two ability-amount
- * sliders capped at a sum of 100), S12 the match band toggles and S13 Reset (match or ability
+ * sliders capped at a sum of 100), the match band toggles and Reset (match or ability
  * defaults, ability count 3, bans kept; hidden with "Host settings" while following a host).
- * PanelTree, the helpers shared by T2's files (PadNavTests, WidgetTests), is at the bottom.
+ * PanelTree, the helpers shared with PadNavTests and WidgetTests, is at the bottom.
  */
 using System.Collections.Generic;
 using System.Linq;
@@ -233,7 +233,7 @@ namespace SuperBoplBattle.Tests
         }
     }
 
-    // T2's helpers: the open panel, widgets found by name on its canvas, points on lanes, a host.
+    // Helpers: the open panel, widgets found by name on its canvas, points on lanes, a host.
     static class PanelTree
     {
         public static Transform canvas => Resources.FindObjectsOfTypeAll<SettingsMenu>().Single().transform.GetChild(0);

@@ -1,5 +1,5 @@
 /*
- * S1, the plug-in's start: Plugin.Awake as the host runs it.
+ * The plug-in's start: Plugin.Awake as the host runs it.
  */
 using System.IO;
 using System.Linq;

@@ -1,6 +1,6 @@
 /*
- * R3, sudden death time: off, the game's normal time, a fixed time or a roll between the
- * randomizer's bounds reach the game's session handler at round start. R4, the sudden death timer
+ * Sudden death time: off, the game's normal time, a fixed time or a roll between the
+ * randomizer's bounds reach the game's session handler at round start. The sudden death timer
  * at the top: counting down, red for the last 10 s, fading once sudden death starts, elapsed time
  * for a hidden rolled time, absent when off.
  */

@@ -1,5 +1,5 @@
 /*
- * G23 display timers (TimerBars.cs, issue 10): a bar under a player while a rock, a time stop's
+ * Display timers (TimerBars.cs): a bar under a player while a rock, a time stop's
  * wind-up or its length runs, shrinking as the time runs and gone when it ends; none with the
  * DisplayTimers switch off. In a round of four, player 3's middle slot is the Rock and player 4's
  * the Time stop; player 2 picks up a Beam into its last slot.

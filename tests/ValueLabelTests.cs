@@ -1,5 +1,5 @@
 /*
- * G22, per-use value labels (ValueLabels): with unique properties and a random dash property, a
+ * Per-use value labels (ValueLabels): with unique properties and a random dash property, a
  * dash shows its rolled values in a label above the player who dashed, which fades away; with
  * Display randomizations off no label is shown.
  */

@@ -1,6 +1,6 @@
 /*
- * S15 widgets under the pointer (bars click and drag, stepper wrap, track and range drag to steps,
- * right click back to the default, a range's swapped pair put in order on release) and S16 typing
+ * Widgets under the pointer (bars click and drag, stepper wrap, track and range drag to steps,
+ * right click back to the default, a range's swapped pair put in order on release) and typing
  * a value (a click on a value label opens a field with the formatted value; typed text in the x,
  * s, %, inf and off forms is parsed and stored, unreadable text stores nothing, a right click
  * restores the default, and Tab, Escape and the page keys do nothing while the field is open).
