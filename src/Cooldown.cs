@@ -10,12 +10,10 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using BepInEx;
 using HarmonyLib;
-using Facepunch.Steamworks;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using TMPro;
-using Landfall.Network;
 using BoplFixedMath;
 
 namespace SuperBoplBattle

@@ -1,7 +1,7 @@
 /*
  * Black holes and pushed markers in a local round: black hole uses and black hole initial
  * scale, white holes included (BlackHoles.cs), and pushable black holes, teleport markers and
- * revival markers (Pushable.cs, Pushable.2.cs) under a meteor's shockwave. The abilities are copies
+ * revival markers (Pushable.cs, PushableHooks.cs) under a meteor's shockwave. The abilities are copies
  * of their prefabs, used through their own methods as the game does.
  */
 using System.Linq;

@@ -1,6 +1,6 @@
 /*
  * Cooldowns and cast times in a local round: cooldown multiplier (match value, rolled per slot,
- * per ability; Controls.2.cs Cooldown, InstantCooldownPatch), cast time multiplier (wind-up
+ * per ability; Cooldown, InstantCooldownPatch), cast time multiplier (wind-up
  * frames and the time stop's charge; CastAnimation, CastCharge) and invisibility recharge while
  * invisible (Dash.cs InvisibleRecharge). Player 1 holds Dash, Grenade, Bow; player 2 Engine, Blink
  * gun, Gust (its pad's east button); player 3 Growth ray, Rock, Missile; player 4 Spike, Time stop,
