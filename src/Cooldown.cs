@@ -6,14 +6,8 @@
  * rounds, for non-positive values and for values of 1000 or more.
  */
 using System.Collections.Generic;
-using System.Linq;
 using System.Runtime.CompilerServices;
-using BepInEx;
 using HarmonyLib;
-using UnityEngine;
-using UnityEngine.UI;
-using UnityEngine.EventSystems;
-using TMPro;
 using BoplFixedMath;
 
 namespace SuperBoplBattle
